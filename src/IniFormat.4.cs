@@ -1,0 +1,436 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+
+namespace Reporting
+{
+  internal sealed partial class IniFormat
+  {
+    internal sealed partial class InventoryReport
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public void WriteTo(TextWriter textWriter)
+      {
+        IniFormat.IniWriter writer = new IniFormat.IniWriter(textWriter);
+        IniFormat.ConfigEntry entry = null;
+        IniFormat.LicenseRecord section = null;
+        // Lines collected before the first section header are written first. This keeps the
+        // document's leading comments above the first section when saving.
+        IEnumerator enumerator = (IEnumerator) InventoryReport.GetSectionEnumerator(this.lines);
+        try
+        {
+          while (InventoryReport.MoveNext2(enumerator))
+          {
+            string line = (string) InventoryReport.GetCurrentItem(enumerator);
+            InventoryReport.WriteLineOf(writer, line);
+          }
+        }
+        finally
+        {
+          // ArrayList's enumerator may not implement IDisposable, so disposal is attempted only
+          // when the cast succeeds.
+          IDisposable disposable = enumerator as IDisposable;
+          if (disposable != null)
+            InventoryReport.DisposeEnumerator(disposable);
+        }
+        // Sections are written in list order, and each is followed by its own entries before the
+        // next header. This keeps every key under the section it was parsed into.
+        for (int sectionIndex = 0; sectionIndex < this.currentToken.Count; ++sectionIndex)
+        {
+          section = (IniFormat.LicenseRecord) InventoryReport.GetSection(this.currentToken, sectionIndex);
+          InventoryReport.WriteEntry(writer, InventoryReport.GetSectionName(section), InventoryReport.GetSectionValue(section));
+          for (int entryIndex = 0; entryIndex < InventoryReport.GetEntryCount(section); ++entryIndex)
+          {
+            entry = (IniFormat.ConfigEntry) InventoryReport.GetEntry(section, entryIndex);
+            // Only key lines and comment/blank lines are written back. An entry of any other kind
+            // produces no output.
+            switch (entry.GetKind())
+            {
+              case IniFormat.IniLineKind.Key:
+                InventoryReport.WriteEntryWithComment(writer, InventoryReport.GetEntryName(entry), InventoryReport.GetEntryValue(entry), InventoryReport.GetEntryComment(entry));
+                break;
+              case IniFormat.IniLineKind.Empty:
+                InventoryReport.WriteLineOf(writer, InventoryReport.GetEntryComment(entry));
+                break;
+            }
+          }
+        }
+        // Closing the IniWriter flushes the output at the end. Callers should not write to the
+        // same TextWriter after WriteTo returns.
+        writer.Close2();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public void Save(string path)
+      {
+        // StreamWriter creates the file or overwrites an existing one at the given path.
+        StreamWriter writer = new StreamWriter(path);
+        this.WriteTo(writer);
+        // If WriteTo throws, this line is never reached and the StreamWriter is left unclosed.
+        InventoryReport.CloseWriter(writer);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private void ParseLine(IniFormat.IniLineReader reader)
+      {
+        bool sectionFound;
+        IniFormat.LicenseRecord section;
+        reader.SetIsQuoted(false);
+        sectionFound = false;
+        section = null;
+        // The loop runs for as long as ReadEntry reports that another line was read, so each pass
+        // handles exactly one line of the input.
+        while (InventoryReport.IsAtEnd(reader))
+        {
+          switch (InventoryReport.GetLineKind(reader))
+          {
+            case IniFormat.IniLineKind.Section:
+              sectionFound = true;
+              // A repeated section name replaces the earlier one. The old section and its entries
+              // are dropped before the new one is added, so only the last occurrence of a name
+              // survives.
+              if (this.currentToken.Find((string) InventoryReport.GetReaderName(reader)) != null)
+                InventoryReport.RemoveSection(this.currentToken, InventoryReport.GetReaderName(reader));
+              section = new IniFormat.LicenseRecord((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderValue(reader));
+              InventoryReport.AddSection(this.currentToken, section);
+              break;
+            case IniFormat.IniLineKind.Key:
+              section.SetEntry((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderComment(reader), reader.GetComment());
+              break;
+            // Comment and blank lines belong to the most recent section once any section header
+            // has been seen. Before the first header they are kept in the document's own line
+            // list, which WriteTo emits ahead of all sections.
+            case IniFormat.IniLineKind.Empty:
+              if (sectionFound)
+                InventoryReport.SetSectionName(section, InventoryReport.GetReaderValue(reader));
+              else
+                InventoryReport.AddLine(this.lines, InventoryReport.GetReaderValue(reader));
+              break;
+          }
+        }
+        // The reader is closed only after every line has been consumed, so the underlying
+        // TextReader is closed here as well.
+        InventoryReport.ReadNext(reader);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private IniFormat.IniLineReader ReadLine(TextReader textReader, IniFormat.ITokenSource style)
+      {
+        IniFormat.IniLineReader reader = new IniFormat.IniLineReader(textReader);
+        // Any style not listed keeps the reader's default settings.
+        switch (style)
+        {
+          case IniFormat.ITokenSource.ColonStyle:
+            // Colon style turns off the default handling before setting ':' as the only key/value
+            // separator. A line like "name: value" then splits at the colon.
+            reader.SetIsInitialized(false);
+            InventoryReport.SetDelimiters(reader, new char[1]
+            {
+              ':'
+            });
+            break;
+          case IniFormat.ITokenSource.TrimStyle:
+            // Trim style likewise turns off the defaults, then enables trimming of values so
+            // surrounding whitespace is not kept.
+            reader.SetIsInitialized(false);
+            InventoryReport.SetFlag(reader, true);
+            break;
+        }
+        return reader;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      static InventoryReport()
+      {
+        InventoryReport.InitializeStatics();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void InitializeModule()
+      {
+        Startup.ProgramStarter.DoNothing();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static bool AlwaysTrue()
+      {
+        return true;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static bool AlwaysFalse()
+      {
+        return false;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetSectionEnumerator(object list)
+      {
+        return ((ArrayList) list).GetEnumerator();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetCurrentItem(object enumerator)
+      {
+        return ((IEnumerator) enumerator).Current;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void WriteLineOf(object writer, object text)
+      {
+        ((IniFormat.IniWriter) writer).WriteField((string) text);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static bool MoveNext2(object enumerator)
+      {
+        return ((IEnumerator) enumerator).MoveNext();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void DisposeEnumerator(object disposable)
+      {
+        ((IDisposable) disposable).Dispose();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetSection(object sections, int index)
+      {
+        return ((IniFormat.IInventorySink) sections).GetAt(index);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetSectionName(object section)
+      {
+        return ((IniFormat.LicenseRecord) section).Name;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetSectionValue(object section)
+      {
+        return ((IniFormat.LicenseRecord) section).GetComment();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void WriteEntry(object writer, object name, object comment)
+      {
+        ((IniFormat.IniWriter) writer).WriteSectionEntry((string) name, (string) comment);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetEntry(object section, int index)
+      {
+        return ((IniFormat.LicenseRecord) section).GetEntryAt(index);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetEntryName(object entry)
+      {
+        return ((IniFormat.ConfigEntry) entry).Name;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetEntryValue(object entry)
+      {
+        return ((IniFormat.ConfigEntry) entry).GetValue();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetEntryComment(object entry)
+      {
+        return ((IniFormat.ConfigEntry) entry).GetRemark();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void WriteEntryWithComment(object writer, object name, object value, object comment)
+      {
+        ((IniFormat.IniWriter) writer).WriteKeyValueList((string) name, (string) value, (string) comment);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static int GetEntryCount(object section)
+      {
+        return ((IniFormat.LicenseRecord) section).GetEntryCount();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void CloseWriter(object writer)
+      {
+        ((TextWriter) writer).Close();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static IniFormat.IniLineKind GetLineKind(object reader)
+      {
+        return ((IniFormat.IniLineReader) reader).GetState();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetReaderValue(object reader)
+      {
+        return ((IniFormat.IniLineReader) reader).GetComment();
+      }
+
+      /// <summary>
+      /// ArrayList.Add returns the index at which the item was stored.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static int AddLine(object list, object item)
+      {
+        return ((ArrayList) list).Add(item);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void SetSectionName(object section, object comment)
+      {
+        ((IniFormat.LicenseRecord) section).AddComment((string) comment);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetReaderName(object reader)
+      {
+        return ((IniFormat.IniLineReader) reader).Name;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void RemoveSection(object sections, object name)
+      {
+        ((IniFormat.IInventorySink) sections).Remove((string) name);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void AddSection(object sections, object section)
+      {
+        ((IniFormat.IInventorySink) sections).Add((IniFormat.LicenseRecord) section);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetReaderComment(object reader)
+      {
+        return ((IniFormat.IniLineReader) reader).GetValueText();
+      }
+
+      /// <summary>
+      /// This returns the result of ReadEntry: true while a line was read, false at the end of
+      /// input.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static bool IsAtEnd(object reader)
+      {
+        return ((IniFormat.IniLineReader) reader).ReadEntry();
+      }
+
+      /// <summary>
+      /// This closes the reader rather than advancing it.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void ReadNext(object reader)
+      {
+        ((IniFormat.IniLineReader) reader).CloseReader();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void SetDelimiters(object reader, object separators)
+      {
+        ((IniFormat.IniLineReader) reader).SetKeyValueSeparators((char[]) separators);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void SetFlag(object reader, bool value)
+      {
+        ((IniFormat.IniLineReader) reader).SetTrimValues(value);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static void InitializeStatics()
+      {
+        ResourceLoading.ResourceBootstrap.EnsureStarted();
+      }
+    }
+
+    [Serializable]
+    internal sealed partial class IniException : SystemException
+    {
+      private IniFormat.IniLineReader reader;
+      /// <summary>
+      /// This starts as an empty string, so it is never null even when the base constructor taking
+      /// an inner exception leaves it unset.
+      /// </summary>
+      private string detail = "";
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      [SpecialName]
+      public int GetLineNumber()
+      {
+        // Without an attached reader there is no position to report, so 0 stands for "unknown".
+        if (this.reader != null)
+          return (int) IniException.GetColumnNumberOf(this.reader);
+        return 0;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      [SpecialName]
+      public int GetColumnNumber()
+      {
+        if (this.reader != null)
+          return (int) IniException.GetLineNumberOf(this.reader);
+        return 0;
+      }
+
+      public override string Message
+      {
+        [MethodImpl(MethodImplOptions.NoInlining)] get
+        {
+          // With no reader attached, the plain base message is returned unchanged, with no
+          // position appended.
+          if (this.reader == null)
+            return base.Message;
+          // The invariant culture keeps the numbers in the message free of culture-specific
+          // formatting. The arguments are the base message, then the column, then the line.
+          return (string) IniException.FormatMessage(IniException.GetInvariantCulture(), IniException.GetResourceString(2736), new object[3]
+          {
+            IniException.GetExceptionMessage(this),
+            this.GetColumnNumber(),
+            this.GetLineNumber()
+          });
+        }
+      }
+
+      /// <summary>
+      /// The parameterless constructor takes its detail text from the resource table rather than
+      /// from a caller.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public IniException()
+        : base()
+      {
+        this.detail = (string) IniException.GetResourceString(2802);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public IniException(string message, Exception inner)
+        : base(message, inner)
+      {
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public IniException(string message)
+        : base(message)
+      {
+        this.detail = message;
+      }
+
+      /// <summary>
+      /// This is the serialization constructor required for a [Serializable] exception. It restores
+      /// only the base state, so the reader and detail fields are not carried across.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      protected IniException(SerializationInfo info, StreamingContext context)
+        : base(info, context)
+      {
+      }
+    }
+  }
+}

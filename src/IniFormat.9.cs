@@ -1,0 +1,81 @@
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace Reporting
+{
+    internal sealed partial class IniFormat
+    {
+        internal sealed partial class DocumentSettings
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void SaveReport(string e, bool o)
+            {
+                // Keep the current values so they can be put back once the file is written; the
+                // references are relative only while the save runs.
+                string summary = Summary;
+                string header = Header;
+                string body = Body2;
+                string author = Author;
+                string path = Path;
+                // Location is normalized before its copy is taken, so the value restored at the
+                // end is the normalized one, not the value it had on entry.
+                Location = (string)NormalizeLocation(Location);
+                string location = Location;
+
+                // Empty references are left as they are; only non-empty ones are made relative to
+                // the target file e.
+                if (GetLength(Summary) > 0)
+                {
+                    Summary = StripPrefix(e, Summary);
+                }
+
+                if (GetLength(Header) > 0)
+                {
+                    Header = StripPrefix(e, Header);
+                }
+
+                if (GetLength(Body2) > 0)
+                {
+                    Body2 = StripPrefix(e, Body2);
+                }
+
+                if (Author.Length > 0)
+                {
+                    Author = StripPrefix(e, Author);
+                }
+
+                if (GetLength(Location) > 0)
+                {
+                    Location = StripPrefix(e, Location);
+                }
+
+                if (Path.Length > 0)
+                {
+                    Path = StripPrefix(e, Path);
+                }
+
+                // o picks the format: false writes the built report text, true writes the plain
+                // export bytes.
+                if (!o)
+                {
+                    WriteText(BuildReport(false, false), e);
+                }
+                else
+                {
+                    byte[] data = ExportPlain();
+                    // FileMode.Create overwrites any existing file at e.
+                    FileStream stream = new FileStream(e, FileMode.Create, FileAccess.ReadWrite);
+                    WriteBytes(stream, data, 0, data.Length);
+                    CloseStream(stream);
+                }
+
+                Summary = summary;
+                Header = header;
+                Path = path;
+                Location = location;
+                Body2 = body;
+                Author = author;
+            }
+        }
+    }
+}
