@@ -1,6 +1,8 @@
 using System;
 using System.Management;
 using System.IO;
+using System.IO.Compression;
+using System.Security.Cryptography;
 using System.Text;
 using System.Runtime.CompilerServices;
 
@@ -22,21 +24,21 @@ namespace Reporting {
 						// A null property is stored as an empty string, so every record always
 						// carries all of its field names.
 						if(managementObject.Properties["Model"].Value != null) {
-							record.SetField("Model", managementObject.Properties["Model"].Value.ToString(), "");
+							record.SetValue("Model", managementObject.Properties["Model"].Value.ToString(), "");
 						} else {
-							record.SetField("Model", "", "");
+							record.SetValue("Model", "", "");
 						}
 						if(managementObject.Properties["DriverVersion"].Value != null) {
-							record.SetField("DriverVersion", managementObject.Properties["DriverVersion"].Value.ToString(), "");
+							record.SetValue("DriverVersion", managementObject.Properties["DriverVersion"].Value.ToString(), "");
 						} else {
-							record.SetField("DriverVersion", "", "");
+							record.SetValue("DriverVersion", "", "");
 						}
 						if(managementObject.Properties["DriverDate"].Value != null) {
-							record.SetField("DriverDate", managementObject.Properties["DriverDate"].Value.ToString(), "");
+							record.SetValue("DriverDate", managementObject.Properties["DriverDate"].Value.ToString(), "");
 						} else {
-							record.SetField("DriverDate", "", "");
+							record.SetValue("DriverDate", "", "");
 						}
-						value.CurrentToken().AddRecord(record);
+						value.CurrentToken().Add(record);
 						break;
 					}
 				}
@@ -48,11 +50,11 @@ namespace Reporting {
 					foreach(ManagementObject managementObject in managementObjectCollection) {
 						var record = new LicenseRecord("DiskDrive.Model");
 						if(managementObject.Properties["Model"].Value != null) {
-							record.SetField("Model", managementObject.Properties["Model"].Value.ToString(), "");
+							record.SetValue("Model", managementObject.Properties["Model"].Value.ToString(), "");
 						} else {
-							record.SetField("Model", "", "");
+							record.SetValue("Model", "", "");
 						}
-						value.CurrentToken().AddRecord(record);
+						value.CurrentToken().Add(record);
 						break;
 					}
 				}
@@ -64,21 +66,21 @@ namespace Reporting {
 					foreach(ManagementObject managementObject in managementObjectCollection) {
 						var record = new LicenseRecord("Motherboard.Model");
 						if(managementObject.Properties["Model"].Value != null) {
-							record.SetField("Model", managementObject.Properties["Model"].Value.ToString(), "");
+							record.SetValue("Model", managementObject.Properties["Model"].Value.ToString(), "");
 						} else {
-							record.SetField("Model", "", "");
+							record.SetValue("Model", "", "");
 						}
 						if(managementObject.Properties["Manufacturer"].Value != null) {
-							record.SetField("Manufacturer", managementObject.Properties["Manufacturer"].Value.ToString(), "");
+							record.SetValue("Manufacturer", managementObject.Properties["Manufacturer"].Value.ToString(), "");
 						} else {
-							record.SetField("Manufacturer", "", "");
+							record.SetValue("Manufacturer", "", "");
 						}
 						if(managementObject.Properties["Product"].Value != null) {
-							record.SetField("Product", managementObject.Properties["Product"].Value.ToString(), "");
+							record.SetValue("Product", managementObject.Properties["Product"].Value.ToString(), "");
 						} else {
-							record.SetField("Product", "", "");
+							record.SetValue("Product", "", "");
 						}
-						value.CurrentToken().AddRecord(record);
+						value.CurrentToken().Add(record);
 						break;
 					}
 				}
@@ -120,7 +122,7 @@ namespace Reporting {
 			MemoryStream memoryStream = new MemoryStream();
 			memoryStream.Write(array, 0, array.Length);
 			memoryStream.Position = 0L;
-			array = new IniFormat().UnpackBytes(memoryStream, true);
+			array = new IniFormat().Unpack(memoryStream, true);
 			// The year is rebuilt by joining the first two bytes as decimal text, so 20 and 24
 			// give "2024".
 			return new DateTime(Convert.ToInt32(array[0].ToString() + array[1].ToString()), Convert.ToInt32(array[2]), Convert.ToInt32(array[3]));
@@ -187,6 +189,61 @@ namespace Reporting {
 				array[i] = Convert.ToByte(text[i]);
 			}
 			return Convert.ToBase64String(array);
+		}
+		/// <summary>
+		/// Inflates the whole input, from its start, and returns the bytes.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)] internal byte[] Unpack(Stream input, bool close) {
+			MemoryStream output = new MemoryStream();
+			using(DeflateStream deflateStream = new DeflateStream(new MemoryStream(ReadAll(input, close)), CompressionMode.Decompress)) {
+				deflateStream.CopyTo(output);
+			}
+			return output.ToArray();
+		}
+		/// <summary>
+		/// RC4 over the whole input with the given key; the same call enciphers and deciphers.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)] internal byte[] ApplyCipher(Stream input, byte[] key, bool close) {
+			byte[] data = ReadAll(input, close);
+			byte[] state = new byte[256];
+			for(int i = 0; i < 256; i++) {
+				state[i] = (byte)i;
+			}
+			int j = 0;
+			for(int i = 0; i < 256; i++) {
+				j = (j + state[i] + key[i % key.Length]) & 255;
+				(state[i], state[j]) = (state[j], state[i]);
+			}
+			int x = 0;
+			j = 0;
+			for(int k = 0; k < data.Length; k++) {
+				x = (x + 1) & 255;
+				j = (j + state[x]) & 255;
+				(state[x], state[j]) = (state[j], state[x]);
+				data[k] ^= state[(state[x] + state[j]) & 255];
+			}
+			return data;
+		}
+		/// <summary>
+		/// Deciphers the input, then inflates it.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)] internal byte[] ReadCompressed(Stream input, byte[] key, bool close) {
+			return Unpack(new MemoryStream(ApplyCipher(input, key, close)), true);
+		}
+		/// <summary>
+		/// The MD5 digest of the whole input.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)] internal byte[] ComputeDigest(Stream input, bool close) {
+			return MD5.HashData(ReadAll(input, close));
+		}
+		[MethodImpl(MethodImplOptions.NoInlining)] private static byte[] ReadAll(Stream input, bool close) {
+			input.Position = 0L;
+			MemoryStream memoryStream = new MemoryStream();
+			input.CopyTo(memoryStream);
+			if(close) {
+				input.Close();
+			}
+			return memoryStream.ToArray();
 		}
 	}
 }

@@ -29,13 +29,13 @@ namespace Reporting
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object ForwardFlagsTwo(bool first, bool second, bool third, bool fourth)
 			{
-				return IniFormat.BuildCaption(first, second, third, fourth);
+				return IniFormat.BuildTitle(first, second, third, fourth);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object ForwardFlagsThree(bool first, bool second, bool third, bool fourth)
 			{
-				return IniFormat.BuildEncodedValueAlt(first, second, third, fourth);
+				return IniFormat.BuildTitle(first, second, third, fourth);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -119,7 +119,7 @@ namespace Reporting
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object ProvideValue()
 			{
-				return IniFormat.mgKk4sAq1P();
+				return IniFormat.ReadBaseboardSerial();
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -167,7 +167,7 @@ namespace Reporting
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object ProvideDefaultItem()
 			{
-				return IniFormat.ReadSerialNumberFallback();
+				return IniFormat.ReadDiskSerial();
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -209,7 +209,7 @@ namespace Reporting
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object ForwardFlagsFour(bool first, bool second, bool third, bool fourth)
 			{
-				return IniFormat.BuildDisplayName(first, second, third, fourth);
+				return IniFormat.BuildTitle(first, second, third, fourth);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -244,7 +244,7 @@ namespace Reporting
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			public RsaCryptoProvider(int keySize)
 			{
-				egyGCe0h9bGj25qL1Yy(this);
+				InitializeInstance(this);
 				keyByteSize = keySize / 8;
 			}
 
@@ -261,22 +261,22 @@ namespace Reporting
 					switch (nodeType)
 					{
 					case XmlNodeType.Element:
-						string name = (string)nHKEtJ02ZOIRxMsUWVt(reader);
-						if (Ba0QaQnDa1(reader, name, (string)lM1dwB0vY9PZid2d11b(1790), ref modulus)
-							|| Ba0QaQnDa1(reader, name, (string)lM1dwB0vY9PZid2d11b(1808), ref exponent)
+						string name = reader.Name;
+						if (Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1790), ref modulus)
+							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1808), ref exponent)
 							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1828), ref primeP)
-							|| Ba0QaQnDa1(reader, name, (string)lM1dwB0vY9PZid2d11b(1834), ref primeQ)
-							|| Ba0QaQnDa1(reader, name, (string)lM1dwB0vY9PZid2d11b(1840), ref exponentP)
+							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1834), ref primeQ)
+							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1840), ref exponentP)
 							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1848), ref exponentQ)
-							|| Ba0QaQnDa1(reader, name, (string)lM1dwB0vY9PZid2d11b(1856), ref coefficient)
-							|| Ba0QaQnDa1(reader, name, (string)lM1dwB0vY9PZid2d11b(1876), ref privateExponent))
+							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1856), ref coefficient)
+							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1876), ref privateExponent))
 						{
 							continue;
 						}
-						hDiU6b07dOJ4h3EE6Gs(reader);
+						reader.Read();
 						break;
 					case XmlNodeType.EndElement:
-						OcRtoj01Se73shibVfg(reader);
+						reader.Read();
 						break;
 					case XmlNodeType.None:
 						return;
@@ -291,28 +291,28 @@ namespace Reporting
 			{
 				modulus = new LargeNumber(parameters.Modulus);
 				exponent = new LargeNumber(parameters.Exponent);
-				primeP = ((!vfrNEd0kHho4xNwOEw4(parameters.P, null)) ? new LargeNumber(parameters.P) : null);
-				primeQ = ((!vfrNEd0kHho4xNwOEw4(parameters.Q, null)) ? new LargeNumber(parameters.Q) : null);
+				primeP = ((!object.ReferenceEquals(parameters.P, null)) ? new LargeNumber(parameters.P) : null);
+				primeQ = ((!object.ReferenceEquals(parameters.Q, null)) ? new LargeNumber(parameters.Q) : null);
 				exponentP = ((!object.ReferenceEquals(parameters.DP, null)) ? new LargeNumber(parameters.DP) : null);
-				exponentQ = ((!vfrNEd0kHho4xNwOEw4(parameters.DQ, null)) ? new LargeNumber(parameters.DQ) : null);
+				exponentQ = ((!object.ReferenceEquals(parameters.DQ, null)) ? new LargeNumber(parameters.DQ) : null);
 				coefficient = ((!object.ReferenceEquals(parameters.InverseQ, null)) ? new LargeNumber(parameters.InverseQ) : null);
-				privateExponent = ((!vfrNEd0kHho4xNwOEw4(parameters.D, null)) ? new LargeNumber(parameters.D) : null);
+				privateExponent = ((!object.ReferenceEquals(parameters.D, null)) ? new LargeNumber(parameters.D) : null);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			public override RSAParameters ExportParameters(bool includePrivateParameters)
 			{
 				RSAParameters parameters = default(RSAParameters);
-				parameters.Modulus = (byte[])QDIqbt0LigfsqSXOnQv(modulus);
-				parameters.Exponent = (byte[])QDIqbt0LigfsqSXOnQv(exponent);
+				parameters.Modulus = modulus.cToT92LQNJ();
+				parameters.Exponent = exponent.cToT92LQNJ();
 				if (includePrivateParameters)
 				{
-					parameters.P = (byte[])QDIqbt0LigfsqSXOnQv(primeP);
-					parameters.Q = (byte[])QDIqbt0LigfsqSXOnQv(primeQ);
+					parameters.P = primeP.cToT92LQNJ();
+					parameters.Q = primeQ.cToT92LQNJ();
 					parameters.DP = exponentP.cToT92LQNJ();
-					parameters.DQ = (byte[])QDIqbt0LigfsqSXOnQv(exponentQ);
-					parameters.InverseQ = (byte[])QDIqbt0LigfsqSXOnQv(coefficient);
-					parameters.D = (byte[])QDIqbt0LigfsqSXOnQv(privateExponent);
+					parameters.DQ = exponentQ.cToT92LQNJ();
+					parameters.InverseQ = coefficient.cToT92LQNJ();
+					parameters.D = privateExponent.cToT92LQNJ();
 				}
 				return parameters;
 			}
@@ -322,19 +322,19 @@ namespace Reporting
 			{
 				if (data.Length != keyByteSize)
 				{
-					throw new ArgumentException((string)lM1dwB0vY9PZid2d11b(1882));
+					throw new ArgumentException(SecureResourceLoader.DecryptText(1882));
 				}
-				if (vfrNEd0kHho4xNwOEw4(modulus, null))
+				if (object.ReferenceEquals(modulus, null))
 				{
-					throw new ArgumentException((string)lM1dwB0vY9PZid2d11b(1954));
+					throw new ArgumentException(SecureResourceLoader.DecryptText(1954));
 				}
 				LargeNumber value = new LargeNumber(data);
-				if (Oxj0D30QtepyLQhJ0Ou(value, modulus))
+				if (value >= modulus)
 				{
-					throw new ArgumentException((string)lM1dwB0vY9PZid2d11b(1980));
+					throw new ArgumentException(SecureResourceLoader.DecryptText(1980));
 				}
 				value = (LargeNumber)vEnMQj0V4I2q287Kp6J(value, exponent, modulus);
-				byte[] result = (byte[])QDIqbt0LigfsqSXOnQv(value);
+				byte[] result = value.cToT92LQNJ();
 				return qAqQemMoHw(result, keyByteSize);
 			}
 
@@ -343,19 +343,19 @@ namespace Reporting
 			{
 				if (data.Length != keyByteSize)
 				{
-					throw new ArgumentException((string)lM1dwB0vY9PZid2d11b(1882));
+					throw new ArgumentException(SecureResourceLoader.DecryptText(1882));
 				}
 				if (object.ReferenceEquals(privateExponent, null))
 				{
-					throw new ArgumentException((string)lM1dwB0vY9PZid2d11b(2026));
+					throw new ArgumentException(SecureResourceLoader.DecryptText(2026));
 				}
 				LargeNumber value = new LargeNumber(data);
 				if (value >= modulus)
 				{
-					throw new ArgumentException((string)lM1dwB0vY9PZid2d11b(1980));
+					throw new ArgumentException(SecureResourceLoader.DecryptText(1980));
 				}
 				value = (LargeNumber)vEnMQj0V4I2q287Kp6J(value, privateExponent, modulus);
-				byte[] result = (byte[])QDIqbt0LigfsqSXOnQv(value);
+				byte[] result = value.cToT92LQNJ();
 				return qAqQemMoHw(result, keyByteSize);
 			}
 
@@ -431,7 +431,7 @@ namespace Reporting
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return (string)lM1dwB0vY9PZid2d11b(2068);
+					return SecureResourceLoader.DecryptText(2068);
 				}
 			}
 
@@ -440,7 +440,7 @@ namespace Reporting
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return (string)lM1dwB0vY9PZid2d11b(2102);
+					return SecureResourceLoader.DecryptText(2102);
 				}
 			}
 

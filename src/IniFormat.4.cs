@@ -10,6 +10,45 @@ namespace Reporting
   {
     internal sealed partial class InventoryReport
     {
+      private ArrayList lines;
+      private IniFormat.IInventorySink currentToken;
+
+      /// <summary>
+      /// An empty document: no leading lines and no sections.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public InventoryReport()
+      {
+        this.lines = new ArrayList();
+        this.currentToken = new IniFormat.IInventorySink();
+      }
+
+      /// <summary>
+      /// Parses the whole stream from its current position, then closes it.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public InventoryReport(Stream stream)
+        : this()
+      {
+        this.ParseLine(this.ReadLine(new StreamReader(stream), IniFormat.ITokenSource.Standard));
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public InventoryReport(string path)
+        : this()
+      {
+        this.ParseLine(this.ReadLine(new StreamReader(path), IniFormat.ITokenSource.Standard));
+      }
+
+      /// <summary>
+      /// The document's sections, in list order.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public IniFormat.IInventorySink CurrentToken()
+      {
+        return this.currentToken;
+      }
+
       [MethodImpl(MethodImplOptions.NoInlining)]
       public void WriteTo(TextWriter textWriter)
       {
@@ -91,13 +130,13 @@ namespace Reporting
               // A repeated section name replaces the earlier one. The old section and its entries
               // are dropped before the new one is added, so only the last occurrence of a name
               // survives.
-              if (this.currentToken.Find((string) InventoryReport.GetReaderName(reader)) != null)
+              if (this.currentToken[(string) InventoryReport.GetReaderName(reader)] != null)
                 InventoryReport.RemoveSection(this.currentToken, InventoryReport.GetReaderName(reader));
               section = new IniFormat.LicenseRecord((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderValue(reader));
               InventoryReport.AddSection(this.currentToken, section);
               break;
             case IniFormat.IniLineKind.Key:
-              section.SetEntry((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderComment(reader), reader.GetComment());
+              section.SetValue((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderComment(reader), reader.GetComment());
               break;
             // Comment and blank lines belong to the most recent section once any section header
             // has been seen. Before the first header they are kept in the document's own line
@@ -198,7 +237,7 @@ namespace Reporting
       [MethodImpl(MethodImplOptions.NoInlining)]
       internal static object GetSection(object sections, int index)
       {
-        return ((IniFormat.IInventorySink) sections).GetAt(index);
+        return ((IniFormat.IInventorySink) sections)[index];
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -210,7 +249,7 @@ namespace Reporting
       [MethodImpl(MethodImplOptions.NoInlining)]
       internal static object GetSectionValue(object section)
       {
-        return ((IniFormat.LicenseRecord) section).GetComment();
+        return ((IniFormat.LicenseRecord) section).Comment;
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -222,7 +261,7 @@ namespace Reporting
       [MethodImpl(MethodImplOptions.NoInlining)]
       internal static object GetEntry(object section, int index)
       {
-        return ((IniFormat.LicenseRecord) section).GetEntryAt(index);
+        return ((IniFormat.LicenseRecord) section).GetEntry(index);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -252,7 +291,7 @@ namespace Reporting
       [MethodImpl(MethodImplOptions.NoInlining)]
       internal static int GetEntryCount(object section)
       {
-        return ((IniFormat.LicenseRecord) section).GetEntryCount();
+        return ((IniFormat.LicenseRecord) section).Count;
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -360,13 +399,63 @@ namespace Reporting
       /// </summary>
       private string detail = "";
 
+      /// <summary>
+      /// Raised by a reader at a malformed line: the reader gives the line and column.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public IniException(IniFormat.IniLineReader reader, string message)
+        : base(message)
+      {
+        this.reader = reader;
+        this.detail = message;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetLineNumberOf(object reader)
+      {
+        return ((IniFormat.IniLineReader) reader).GetLineNumber();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetColumnNumberOf(object reader)
+      {
+        return ((IniFormat.IniLineReader) reader).GetColumnNumber();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetResourceString(int id)
+      {
+        return SecureResources.SecureResourceLoader.DecryptText(id);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object FormatMessage(object culture, object format, object[] args)
+      {
+        return string.Format((IFormatProvider) culture, (string) format, args);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetInvariantCulture()
+      {
+        return System.Globalization.CultureInfo.InvariantCulture;
+      }
+
+      /// <summary>
+      /// The detail text; reading Message here would call back into Message.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      internal static object GetExceptionMessage(object exception)
+      {
+        return ((IniFormat.IniException) exception).detail;
+      }
+
       [MethodImpl(MethodImplOptions.NoInlining)]
       [SpecialName]
       public int GetLineNumber()
       {
         // Without an attached reader there is no position to report, so 0 stands for "unknown".
         if (this.reader != null)
-          return (int) IniException.GetColumnNumberOf(this.reader);
+          return (int) IniException.GetLineNumberOf(this.reader);
         return 0;
       }
 
@@ -375,7 +464,7 @@ namespace Reporting
       public int GetColumnNumber()
       {
         if (this.reader != null)
-          return (int) IniException.GetLineNumberOf(this.reader);
+          return (int) IniException.GetColumnNumberOf(this.reader);
         return 0;
       }
 

@@ -179,6 +179,91 @@ namespace Reporting
 			}
 
 			/// <summary>
+			/// Reads and parses one line; false at the end of input. A blank line, or one that opens
+			/// with a comment delimiter, is Empty; "[name]" is a Section; any other line is a Key,
+			/// split at the first key/value separator. A fault throws IniException at its column.
+			/// </summary>
+			private bool ReadNext()
+			{
+				string line = this.reader.ReadLine();
+				if (line == null)
+				{
+					this.token = ReaderState.EndOfFile;
+					return false;
+				}
+				this.nameBuffer.Length = 0;
+				this.valueBuffer.Length = 0;
+				this.commentBuffer.Length = 0;
+				this.hasComment = false;
+				this.columnNumber = 1;
+				string text = line.Trim();
+				if (text.Length == 0)
+				{
+					this.state = IniLineKind.Empty;
+				}
+				else if (Array.IndexOf(this.entrySeparators, text[0]) >= 0)
+				{
+					this.state = IniLineKind.Empty;
+					this.SetComment(text.Substring(1));
+				}
+				else if (text[0] == '[')
+				{
+					int end = text.IndexOf(']');
+					if (end < 0)
+					{
+						this.columnNumber = line.Length + 1;
+						throw new IniException(this, "Section header has no closing ']'");
+					}
+					this.state = IniLineKind.Section;
+					this.nameBuffer.Append(text.Substring(1, end - 1).Trim());
+					int comment = text.IndexOfAny(this.entrySeparators, end);
+					if (comment >= 0)
+					{
+						this.SetComment(text.Substring(comment + 1));
+					}
+				}
+				else
+				{
+					int separator = line.IndexOfAny(this.keyValueSeparators);
+					if (separator < 0)
+					{
+						this.columnNumber = line.Length + 1;
+						throw new IniException(this, "Key has no key/value separator");
+					}
+					this.state = IniLineKind.Key;
+					this.nameBuffer.Append(line.Substring(0, separator).Trim());
+					string value = line.Substring(separator + 1);
+					if (this.isInitialized)
+					{
+						int comment = value.IndexOfAny(this.entrySeparators);
+						if (comment >= 0)
+						{
+							this.SetComment(value.Substring(comment + 1));
+							value = value.Substring(0, comment);
+						}
+						value = value.Trim();
+					}
+					else if (this.trimValues)
+					{
+						value = value.Trim();
+					}
+					if (this.isQuoted && value.Length > 1 && value[0] == '"' && value[value.Length - 1] == '"')
+					{
+						value = value.Substring(1, value.Length - 2);
+					}
+					this.valueBuffer.Append(value);
+				}
+				this.lineNumber++;
+				return true;
+			}
+
+			private void SetComment(string text)
+			{
+				this.hasComment = true;
+				this.commentBuffer.Append(text.Trim());
+			}
+
+			/// <summary>
 			/// Reads entries until a section header is reached or input runs out; returns false on
 			/// end of input, true when stopped on a section.
 			/// </summary>

@@ -9,6 +9,17 @@ namespace Reporting
     {
         internal sealed partial class LicenseRecord
         {
+            private IniFormat.NodeDictionary m08rMnRl4r;
+
+            private string NpnrLxFUC3;
+
+            private string SwKrwiQqaf;
+
+            /// <summary>
+            /// Counts the comment lines added, so each gets its own key.
+            /// </summary>
+            private int KbcrBOJLk2;
+
             public LicenseRecord(string name, string comment)
             {
                 this.m08rMnRl4r = new IniFormat.NodeDictionary();
@@ -73,7 +84,7 @@ namespace Reporting
             /// </summary>
             public IniFormat.ConfigEntry GetEntry(int index)
             {
-                return (IniFormat.ConfigEntry)this.m08rMnRl4r.GetByIndex(index);
+                return (IniFormat.ConfigEntry)this.m08rMnRl4r[index];
             }
 
             /// <summary>
@@ -87,7 +98,7 @@ namespace Reporting
                 int i = 0;
                 while (i < this.m08rMnRl4r.Count)
                 {
-                    entry = (IniFormat.ConfigEntry)this.m08rMnRl4r.GetByIndex(i);
+                    entry = (IniFormat.ConfigEntry)this.m08rMnRl4r[i];
                     if (entry.GetKind() == IniFormat.IniLineKind.Key)
                     {
                         arrayList.Add(entry.Name);
@@ -151,7 +162,7 @@ namespace Reporting
             public void AddComment(string text)
             {
                 string key = "CommentLine" + this.KbcrBOJLk2;
-                IniFormat.ConfigEntry entry = new IniFormat.ConfigEntry(key, null, IniFormat.IniLineKind.Comment, text);
+                IniFormat.ConfigEntry entry = new IniFormat.ConfigEntry(key, null, IniFormat.IniLineKind.Empty, text);
                 this.m08rMnRl4r.Add(key, entry);
                 this.KbcrBOJLk2++;
             }
@@ -184,7 +195,7 @@ namespace Reporting
             {
                 get
                 {
-                    return (IniFormat.LicenseRecord)this.sections.GetByIndex(index);
+                    return (IniFormat.LicenseRecord)this.sections[index];
                 }
             }
 

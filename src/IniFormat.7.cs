@@ -50,7 +50,7 @@ namespace Reporting
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return this.GGD51xEoum;
+                    return this.stream;
                 }
             }
 
@@ -69,7 +69,7 @@ namespace Reporting
                 StreamWriter streamWriter = e as StreamWriter;
                 if (streamWriter != null)
                 {
-                    this.GGD51xEoum = streamWriter.BaseStream;
+                    this.stream = streamWriter.BaseStream;
                 }
             }
 
@@ -175,9 +175,9 @@ namespace Reporting
                 {
                     this.writer.Close();
 
-                    if (this.GGD51xEoum != null)
+                    if (this.stream != null)
                     {
-                        this.GGD51xEoum.Close();
+                        this.stream.Close();
                     }
                     this.disposed = true;
                     if (e)
@@ -290,17 +290,17 @@ namespace Reporting
             }
         }
 
-        internal sealed partial class OrderedDictionary : IDictionary, ICollection, IEnumerable
+        internal sealed partial class NodeDictionary : IDictionary, ICollection, IEnumerable
         {
-            private Hashtable table;
-            private ArrayList entries;
+            private Hashtable hashTable;
+            private ArrayList orderedEntries;
 
             public int Count
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return this.entries.Count;
+                    return this.orderedEntries.Count;
                 }
             }
 
@@ -340,7 +340,7 @@ namespace Reporting
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return ((DictionaryEntry)this.entries[e]).Value;
+                    return ((DictionaryEntry)this.orderedEntries[e]).Value;
                 }
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 set
@@ -350,22 +350,22 @@ namespace Reporting
 
                     if (e < 0)
                     {
-                        throw new ArgumentOutOfRangeException((string)Bn7yrm3WtMVOkqe5Chw(3416));
+                        throw new ArgumentOutOfRangeException((string)GetErrorMessage(3416));
                     }
                     if (e < this.Count)
                     {
-                        dictionaryEntry = (DictionaryEntry)this.entries[e];
+                        dictionaryEntry = (DictionaryEntry)this.orderedEntries[e];
                         obj = dictionaryEntry.Key;
                     }
                     else
                     {
-                        throw new ArgumentOutOfRangeException((string)Bn7yrm3WtMVOkqe5Chw(3416));
+                        throw new ArgumentOutOfRangeException((string)GetErrorMessage(3416));
                     }
-                    // Both stores must be updated together: entries gives the position order and
-                    // table gives lookup by key, and Count and Keys read only entries.
-                    this.entries[e] = new DictionaryEntry(obj, value);
+                    // Both stores must be updated together: orderedEntries gives the position order and
+                    // hashTable gives lookup by key, and Count and Keys read only entries.
+                    this.orderedEntries[e] = new DictionaryEntry(obj, value);
 
-                    this.table[obj] = value;
+                    this.hashTable[obj] = value;
                 }
             }
 
@@ -374,19 +374,19 @@ namespace Reporting
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return this.table[e];
+                    return this.hashTable[e];
                 }
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 set
                 {
                     // An existing key is updated in place so it keeps its original position; only
                     // a new key goes through Add and lands at the end.
-                    if (this.table.Contains(e))
+                    if (this.hashTable.Contains(e))
                     {
-                        this.table[e] = value;
-                        // The position comes from Y245j04OMy, and the entry is rebuilt with the
+                        this.hashTable[e] = value;
+                        // The position comes from IndexOfKey, and the entry is rebuilt with the
                         // same key so the ordered list and the table stay in step.
-                        this.entries[(int)Y245j04OMy(e)] = new DictionaryEntry(e, value);
+                        this.orderedEntries[(int)IndexOfKey(e)] = new DictionaryEntry(e, value);
                         return;
                     }
                     this.Add(e, value);
@@ -403,9 +403,9 @@ namespace Reporting
                 get
                 {
                     ArrayList arrayList = new ArrayList();
-                    for (int i = 0; i < this.entries.Count; i++)
+                    for (int i = 0; i < this.orderedEntries.Count; i++)
                     {
-                        arrayList.Add(((DictionaryEntry)this.entries[i]).Key);
+                        arrayList.Add(((DictionaryEntry)this.orderedEntries[i]).Key);
                     }
                     return arrayList;
                 }

@@ -65,7 +65,7 @@ namespace Reporting
                     byte[] data = ExportPlain();
                     // FileMode.Create overwrites any existing file at e.
                     FileStream stream = new FileStream(e, FileMode.Create, FileAccess.ReadWrite);
-                    WriteBytes(stream, data, 0, data.Length);
+                    WriteStream(stream, data, 0, data.Length);
                     CloseStream(stream);
                 }
 

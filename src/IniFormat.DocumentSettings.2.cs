@@ -101,12 +101,12 @@ namespace Reporting {
                     report = new InventoryReport(output);
                     CloseStream(output);
                     record = (LicenseRecord)
-                    FindRecord(GetReaderStream(report),
+                    ReadRecord(GetReaderStream(report),
                     SecureResources.SecureResourceLoader.DecryptText(12142));
                     content = System.Convert.FromBase64String((string)
-                    GetRecordValue(record, LookupResource(12190)));
+                    ReadValue(record, LookupResource(12190)));
                     byte[] signature = System.Convert.FromBase64String((string)
-                    GetRecordValue(record, LookupResource(12220)));
+                    ReadValue(record, LookupResource(12220)));
                     // The key comes from source, not from this instance, so a caller can check
                     // data against settings already loaded; source must be non-null with a
                     // non-null Checksum or this throws before any checking.
@@ -295,7 +295,7 @@ namespace Reporting {
             (MethodImplOptions.NoInlining)]
             internal static void SetValues(object record, object first, object
             second, object third) {
-                ((LicenseRecord)record).SetEntry((string)first, (string)second,
+                ((LicenseRecord)record).SetValue((string)first, (string)second,
                 (string)third);
             }
             [MethodImpl
@@ -364,6 +364,124 @@ namespace Reporting {
             third) {
                 // For example "a", null and "c" give "ac".
                 return string.Concat((string)first, (string)second, (string)third);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static object ReadRecord(object sink, object name) {
+                // Null when the document has no section of that name.
+                return ((IInventorySink)sink)[(string)name];
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static object ReadValue(object record, object key) {
+                return ((LicenseRecord)record).GetValue((string)key);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static bool ToBoolean(object text) {
+                return Convert.ToBoolean((string)text);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static int ToInt32(object text) {
+                return Convert.ToInt32((string)text);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static object SliceText(object text, int start, int length) {
+                return ((string)text).Substring(start, length);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static object ToBytes(object text) {
+                return Convert.FromBase64String((string)text);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static void ClearTable(object table) {
+                ((System.Collections.Hashtable)table).Clear();
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static int GetLength(object text) {
+                // A null text counts as empty.
+                return text == null ? 0 : ((string)text).Length;
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static void WriteStream(object stream, object buffer, int offset, int count) {
+                ((System.IO.Stream)stream).Write((byte [])buffer, offset, count);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static int ReadStream(object stream, object buffer, int offset, int count) {
+                return ((System.IO.Stream)stream).Read((byte [])buffer, offset, count);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static void CloseStream(object stream) {
+                ((System.IO.Stream)stream).Close();
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static void SetStreamPosition(object stream, long position) {
+                ((System.IO.Stream)stream).Position = position;
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static long GetStreamLength(object stream) {
+                return ((System.IO.Stream)stream).Length;
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static void SetStreamLength(object stream, long length) {
+                ((System.IO.Stream)stream).SetLength(length);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static object UnpackStream(object unpacker, object stream, bool close) {
+                return ((IniFormat)unpacker).Unpack((System.IO.Stream)stream, close);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static void LoadChecksum(object generator, object text) {
+                ((ChecksumGenerator)generator).get_RsaProvider().FromXmlString((string)text);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static string CombinePath(object file, object path) {
+                // An absolute path stays as it is; a relative one is resolved against the file's
+                // folder.
+                return System.IO.Path.GetFullPath(System.IO.Path.Combine(GetFolder(file), (string)path));
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static string StripPrefix(object file, object path) {
+                // Only a path under the file's folder is made relative to it.
+                string relative = System.IO.Path.GetRelativePath(GetFolder(file), (string)path);
+                if (relative.StartsWith("..") || System.IO.Path.IsPathRooted(relative)) {
+                    return (string)path;
+                }
+                return relative;
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static string GetFolder(object file) {
+                return System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath((string)file));
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static object NormalizeLocation(object location) {
+                // An empty location stays empty.
+                if (GetLength(location) == 0) {
+                    return location;
+                }
+                return System.IO.Path.GetFullPath((string)location);
+            }
+            [MethodImpl
+            (MethodImplOptions.NoInlining)]
+            internal static void WriteText(object text, object path) {
+                System.IO.File.WriteAllText((string)path, (string)text);
             }
         }
     }

@@ -2,34 +2,151 @@ namespace Reporting
 {
     using System;
     using System.Collections;
+    using System.Globalization;
     using System.IO;
+    using System.IO.Compression;
     using System.Runtime.CompilerServices;
+    using System.Text;
     using SecureResources;
 
     internal sealed partial class IniFormat
     {
         internal sealed partial class DocumentSettings
         {
-            internal ChecksumGenerator Checksum;
-            public bool IncludeSummary;
-            public bool IncludeDetails;
-            public bool AllowsExport;
-            public bool AllowsPrint;
-            public int MaxSeats;
-            public int MaxUsers;
-            public bool IsDemo;
-            public bool HasIcon;
             public byte[] KeyData;
-            public bool IsNetworked;
-            public bool IsFloating;
-            public InventoryReport Body;
-            public string Caption;
-            public bool IsEnabled;
-            public DateTime CreatedDate;
-            public bool IsActive2;
-            public LicenseModels.ExportStatus Kind;
-            public int Priority;
-            public Hashtable Properties;
+
+            /// <summary>
+            /// A fresh key, no properties and empty locations.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public DocumentSettings()
+            {
+                Checksum = new ChecksumGenerator();
+                Properties = new Hashtable();
+                Summary = Header = Body2 = Author = Path = Location = "";
+            }
+
+            /// <summary>
+            /// Takes the six locations from the settings section ("" when absent), then loads the
+            /// licence section.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ApplyLicense(InventoryReport report)
+            {
+                object settings = ReadRecord(GetReaderStream(report), "Settings");
+                Summary = ReadLocation(settings, "Summary");
+                Header = ReadLocation(settings, "Header");
+                Body2 = ReadLocation(settings, "Body2");
+                Author = ReadLocation(settings, "Author");
+                Path = ReadLocation(settings, "Path");
+                Location = ReadLocation(settings, "Location");
+                LoadLicense(report);
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private static string ReadLocation(object settings, string key)
+            {
+                string value = settings == null ? null : (string)ReadValue(settings, key);
+                return value ?? "";
+            }
+
+            /// <summary>
+            /// The INI text that ApplyLicense(InventoryReport) reads back: the settings section with
+            /// the six locations, then the licence section with every key that LoadLicense reads, in
+            /// the form it parses. A value that is null is left out, as LoadLicense reads it absent.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public string BuildReport(bool first, bool second)
+            {
+                InventoryReport report = new InventoryReport();
+                LicenseRecord settings = new LicenseRecord("Settings");
+                SetIfPresent(settings, "Summary", Summary);
+                SetIfPresent(settings, "Header", Header);
+                SetIfPresent(settings, "Body2", Body2);
+                SetIfPresent(settings, "Author", Author);
+                SetIfPresent(settings, "Path", Path);
+                SetIfPresent(settings, "Location", Location);
+                Register(GetReaderStream(report), settings);
+                LicenseRecord license = new LicenseRecord((string)LookupResource(12018));
+                SetIfPresent(license, LookupResource(10016), IsEnabled.ToString());
+                SetIfPresent(license, LookupResource(10058), CreatedDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
+                SetIfPresent(license, LookupResource(8842), GetKeyData(Checksum));
+                SetIfPresent(license, LookupResource(11070), IsFloating.ToString());
+                SetIfPresent(license, LookupResource(9860), IncludeSummary.ToString());
+                SetIfPresent(license, LookupResource(9898), IncludeDetails.ToString());
+                SetIfPresent(license, LookupResource(9936), AllowsExport.ToString());
+                SetIfPresent(license, LookupResource(9978), AllowsPrint.ToString());
+                SetIfPresent(license, LookupResource(11120), IsActive2.ToString());
+                SetIfPresent(license, LookupResource(11174), Kind.ToString());
+                SetIfPresent(license, LookupResource(11224), Priority.ToString());
+                SetIfPresent(license, LookupResource(10856), IsDemo.ToString());
+                SetIfPresent(license, LookupResource(10918), HasIcon.ToString());
+                SetIfPresent(license, LookupResource(12054), KeyData == null ? null : Convert.ToBase64String(KeyData));
+                SetIfPresent(license, LookupResource(10990), IsNetworked.ToString());
+                SetIfPresent(license, LookupResource(10546), MaxSeats.ToString());
+                SetIfPresent(license, LookupResource(10594), MaxUsers.ToString());
+                SetIfPresent(license, LookupResource(11974), Caption);
+                if (Body != null)
+                {
+                    // Three decimal digits a byte of the body's INI text, as LoadLicense reads it.
+                    StringWriter bodyWriter = new StringWriter();
+                    Body.WriteTo(bodyWriter);
+                    StringBuilder body = new StringBuilder();
+                    foreach (byte value in Encoding.UTF8.GetBytes(bodyWriter.ToString()))
+                    {
+                        body.Append(value.ToString("000"));
+                    }
+                    SetIfPresent(license, LookupResource(12102), body.ToString());
+                }
+                // Key and value pairs joined by '|', escaped the reverse way of LoadLicense.
+                ArrayList parts = new ArrayList();
+                object enumerator = GetTableEnumerator(Properties);
+                while (MoveNextItem(enumerator))
+                {
+                    if (parts.Count > 0)
+                    {
+                        parts.Add("|");
+                    }
+                    parts.Add(EscapeProperty(((IDictionaryEnumerator)enumerator).Key));
+                    parts.Add("|");
+                    parts.Add(EscapeProperty(GetEntryValue(enumerator)));
+                }
+                SetIfPresent(license, LookupResource(9056), ConcatAll(parts.ToArray(typeof(string))));
+                Register(GetReaderStream(report), license);
+                StringWriter writer = new StringWriter();
+                report.WriteTo(writer);
+                return writer.ToString();
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private static void SetIfPresent(object record, object key, object value)
+            {
+                if (value != null)
+                {
+                    SetValues(record, key, value, null);
+                }
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private static object EscapeProperty(object text)
+            {
+                return ReplaceString(ReplaceString(text, LookupResource(2460), LookupResource(9028)), LookupResource(9006), LookupResource(9012));
+            }
+
+            /// <summary>
+            /// BuildReport's text, deflated as IniFormat.Unpack reads it.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public byte[] ExportPlain()
+            {
+                byte[] text = Encoding.UTF8.GetBytes(BuildReport(false, false));
+                MemoryStream output = new MemoryStream();
+                using (DeflateStream deflateStream = new DeflateStream(output, CompressionMode.Compress, true))
+                {
+                    deflateStream.Write(text, 0, text.Length);
+                }
+                return output.ToArray();
+            }
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void LoadLicense(InventoryReport report)
             {
@@ -50,7 +167,7 @@ namespace Reporting
                 {
                     if (ReadValue(record, LookupResource(10058)) != null)
                     {
-                        string year = record.GetText((string)LookupResource(10058)).Substring(0, 4);
+                        string year = record.GetValue((string)LookupResource(10058)).Substring(0, 4);
                         string month = (string)SliceText(ReadValue(record, LookupResource(10058)), 4, 2);
                         string day = (string)SliceText(ReadValue(record, LookupResource(10058)), 6, 2);
                         CreatedDate = new DateTime(ToInt32(year), Convert.ToInt32(month), ToInt32(day));
@@ -77,7 +194,7 @@ namespace Reporting
                 }
                 try
                 {
-                    if (record.GetText(SecureResourceLoader.DecryptText(9860)) != null)
+                    if (record.GetValue(SecureResourceLoader.DecryptText(9860)) != null)
                     {
                         IncludeSummary = ToBoolean(ReadValue(record, LookupResource(9860)));
                     }
@@ -94,7 +211,7 @@ namespace Reporting
                 {
                     if (ReadValue(record, LookupResource(9898)) != null)
                     {
-                        IncludeDetails = ToBoolean(record.GetText((string)LookupResource(9898)));
+                        IncludeDetails = ToBoolean(record.GetValue((string)LookupResource(9898)));
                     }
                     else
                     {
@@ -126,7 +243,7 @@ namespace Reporting
                 }
                 try
                 {
-                    if (record.GetText((string)LookupResource(9978)) != null)
+                    if (record.GetValue((string)LookupResource(9978)) != null)
                     {
                         // bool.Parse accepts only "True" or "False", in any case and with
                         // surrounding whitespace. Any other text lands in the catch and yields the
@@ -177,7 +294,7 @@ namespace Reporting
                 }
                 try
                 {
-                    if (record.GetText(SecureResourceLoader.DecryptText(11224)) != null)
+                    if (record.GetValue(SecureResourceLoader.DecryptText(11224)) != null)
                     {
                         Priority = ToInt32(ReadValue(record, LookupResource(11224)));
                     }
@@ -253,7 +370,7 @@ namespace Reporting
                 }
                 try
                 {
-                    if (record.GetText((string)LookupResource(10546)) != null)
+                    if (record.GetValue((string)LookupResource(10546)) != null)
                     {
                         MaxSeats = ToInt32(ReadValue(record, LookupResource(10546)));
                     }
@@ -271,7 +388,7 @@ namespace Reporting
                 {
                     if (ReadValue(record, LookupResource(10594)) != null)
                     {
-                        MaxUsers = ToInt32(record.GetText((string)LookupResource(10594)));
+                        MaxUsers = ToInt32(record.GetValue((string)LookupResource(10594)));
                     }
                     else
                     {
@@ -300,7 +417,7 @@ namespace Reporting
                     Body = null;
                     if (ReadValue(record, LookupResource(12102)) != null)
                     {
-                        string bodyText = record.GetText((string)LookupResource(12102));
+                        string bodyText = record.GetValue((string)LookupResource(12102));
                         // The stored text holds three characters per byte, so 12 characters give 4
                         // bytes. A trailing remainder of one or two characters is dropped by the
                         // integer division.
@@ -308,10 +425,10 @@ namespace Reporting
                         for (int index = 0; index < bytes.Length; index++)
                         {
                             string chunk = bodyText.Substring(index * 3, 3);
-                            bytes[index] = ParseByte(chunk);
+                            bytes[index] = ColorPalette.ParseByte(chunk);
                         }
                         MemoryStream stream = new MemoryStream();
-                        WriteBytes(stream, bytes, 0, bytes.Length);
+                        WriteStream(stream, bytes, 0, bytes.Length);
                         // The stream is rewound because writing left the position at the end, and
                         // the report reads from the current position.
                         stream.Position = 0;
@@ -324,7 +441,7 @@ namespace Reporting
                     // The table is cleared before parsing so entries from a previous load never
                     // survive. If the entry is missing, Split throws and the table stays empty.
                     ClearTable(Properties);
-                    string propertiesText = record.GetText((string)LookupResource(9056));
+                    string propertiesText = record.GetValue((string)LookupResource(9056));
                     {
                         string[] parts = propertiesText.Split('|');
                         // Parts are taken as key/value pairs, so 5 parts give 2 pairs and the odd
@@ -346,11 +463,11 @@ namespace Reporting
             public void InflatePayload(byte[] data)
             {
                 MemoryStream input = new MemoryStream();
-                WriteBytes(input, data, 0, data.Length);
+                WriteStream(input, data, 0, data.Length);
                 IniFormat format = new IniFormat();
                 // The payload is decompressed fully into memory before the report is built from
                 // it.
-                byte[] inflated = format.Decompress(input, true);
+                byte[] inflated = format.Unpack(input, true);
                 MemoryStream output; {
                     // The capacity is sized to the inflated data, so the write that follows does
                     // not need to grow the buffer.

@@ -7,6 +7,59 @@ namespace Reporting
 {
 	internal sealed partial class IniFormat
 	{
+		// Each reader caches its id for the life of the process; the flag says it was read.
+		private static string diskSerial = "";
+		private static bool diskSerialLoaded;
+		private static string hostInfo = "";
+		private static bool hostInfoLoaded;
+		private static string macAddress = "";
+		private static bool macAddressLoaded;
+		private static string processorId = "";
+		private static bool processorIdLoaded;
+		private static string baseboardSerial = "";
+		private static bool baseboardSerialLoaded;
+		private static string systemUuid = "";
+		private static bool X14QptObog;
+
+		/// <summary>
+		/// The ids that the flags select, in this order: processor id, baseboard serial, disk
+		/// serial, host info.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static string BuildTitle(bool processor, bool baseboard, bool disk, bool host)
+		{
+			string text = "";
+			if (processor)
+				text += (string)ColorPalette.ProvideEncoder();
+			if (baseboard)
+				text += (string)ColorPalette.ProvideValue();
+			if (disk)
+				text += (string)ColorPalette.ProvideDefaultItem();
+			if (host)
+				text += ReadHostInfo();
+			return text;
+		}
+
+		/// <summary>
+		/// Reads every id once, so later calls are served from the caches.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static void CollectHardwareIds()
+		{
+			BuildTitle(true, true, true, true);
+			ReadSystemUuid();
+		}
+
+		/// <summary>
+		/// The MD5 digest of the four ids and the system UUID, joined, as Unicode bytes.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static byte[] CollectHardwareInventory()
+		{
+			string ids = BuildTitle(true, true, true, true) + ReadSystemUuid();
+			return (byte[])ColorPalette.NormalizeBytes(ColorPalette.EncodeText(ColorPalette.GetUnicodeEncoding(), ids));
+		}
+
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static string ReadDiskSerial()
 		{
