@@ -361,8 +361,8 @@ namespace Reporting
                     {
                         throw new ArgumentOutOfRangeException((string)GetErrorMessage(3416));
                     }
-                    // Both stores must be updated together: orderedEntries gives the position order and
-                    // hashTable gives lookup by key, and Count and Keys read only entries.
+                    // Both stores must be updated together: orderedEntries gives the position order
+                    // and hashTable gives lookup by key, and Count and Keys read only orderedEntries.
                     this.orderedEntries[e] = new DictionaryEntry(obj, value);
 
                     this.hashTable[obj] = value;
