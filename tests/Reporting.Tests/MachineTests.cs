@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Xunit;
@@ -35,6 +38,26 @@ namespace Reporting.Tests
             Assert.Equal(Convert.ToHexString(MD5.HashData(Encoding.Unicode.GetBytes(ids))), new IniFormat().ToHexDigest());
             Assert.Equal("CPU-1DISK-2", IniFormat.ColorPalette.ForwardFlagsOne(true, false, true, false));
             Assert.Equal("BOARD-1DISK_320-2", IniFormat.ColorPalette.ForwardFlagsOne(false, true, false, true));
+        }
+
+        [Fact]
+        public void ListsTheAdaptersThatHaveAHardwareAddress()
+        {
+            // Off Windows the IP Helper stand-in serves: every interface but loopback that has a
+            // hardware address, each address byte shown in the hidden format.
+            List<string> expected = new List<string>();
+            foreach (string folder in Directory.GetDirectories("/sys/class/net"))
+            {
+                int flags = Convert.ToInt32(File.ReadAllText(Path.Combine(folder, "flags")).Trim(), 16);
+                int length = int.Parse(File.ReadAllText(Path.Combine(folder, "addr_len")));
+                if ((flags & 8) == 0 && length > 0)
+                {
+                    expected.Add(string.Concat(Enumerable.Repeat(TestData.L(996), Math.Min(length, 8))));
+                }
+            }
+            string[] addresses = IniFormat.NetworkAdapterReader.GetAdapterAddresses();
+            Assert.Equal(expected.OrderBy(address => address), addresses.OrderBy(address => address));
+            Assert.Equal(addresses.FirstOrDefault() ?? "", IniFormat.NetworkAdapterReader.GetFirstAdapterAddress());
         }
     }
 }
