@@ -106,9 +106,14 @@ namespace Reporting
       {
         // StreamWriter creates the file or overwrites an existing one at the given path.
         StreamWriter writer = new StreamWriter(path);
-        this.WriteTo(writer);
-        // If WriteTo throws, this line is never reached and the StreamWriter is left unclosed.
-        InventoryReport.CloseWriter(writer);
+        try
+        {
+          this.WriteTo(writer);
+        }
+        finally
+        {
+          InventoryReport.CloseWriter(writer);
+        }
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -121,37 +126,45 @@ namespace Reporting
         section = null;
         // The loop runs for as long as ReadEntry reports that another line was read, so each pass
         // handles exactly one line of the input.
-        while (InventoryReport.IsAtEnd(reader))
+        try
         {
-          switch (InventoryReport.GetLineKind(reader))
+          while (InventoryReport.IsAtEnd(reader))
           {
-            case IniFormat.IniLineKind.Section:
-              sectionFound = true;
-              // A repeated section name replaces the earlier one. The old section and its entries
-              // are dropped before the new one is added, so only the last occurrence of a name
-              // survives.
-              if (this.currentToken[(string) InventoryReport.GetReaderName(reader)] != null)
-                InventoryReport.RemoveSection(this.currentToken, InventoryReport.GetReaderName(reader));
-              section = new IniFormat.LicenseRecord((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderValue(reader));
-              InventoryReport.AddSection(this.currentToken, section);
-              break;
-            case IniFormat.IniLineKind.Key:
-              section.SetValue((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderComment(reader), reader.GetComment());
-              break;
-            // Comment and blank lines belong to the most recent section once any section header
-            // has been seen. Before the first header they are kept in the document's own line
-            // list, which WriteTo emits ahead of all sections.
-            case IniFormat.IniLineKind.Empty:
-              if (sectionFound)
-                InventoryReport.SetSectionName(section, InventoryReport.GetReaderValue(reader));
-              else
-                InventoryReport.AddLine(this.lines, InventoryReport.GetReaderValue(reader));
-              break;
+            switch (InventoryReport.GetLineKind(reader))
+            {
+              case IniFormat.IniLineKind.Section:
+                sectionFound = true;
+                // A repeated section name replaces the earlier one. The old section and its entries
+                // are dropped before the new one is added, so only the last occurrence of a name
+                // survives.
+                if (this.currentToken[(string) InventoryReport.GetReaderName(reader)] != null)
+                  InventoryReport.RemoveSection(this.currentToken, InventoryReport.GetReaderName(reader));
+                section = new IniFormat.LicenseRecord((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderValue(reader));
+                InventoryReport.AddSection(this.currentToken, section);
+                break;
+              case IniFormat.IniLineKind.Key:
+                if (section == null)
+                  throw new IniFormat.IniException("Key is outside of a section");
+                section.SetValue((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderComment(reader), reader.GetComment());
+                break;
+              // Comment and blank lines belong to the most recent section once any section header
+              // has been seen. Before the first header they are kept in the document's own line
+              // list, which WriteTo emits ahead of all sections.
+              case IniFormat.IniLineKind.Empty:
+                if (sectionFound)
+                  InventoryReport.SetSectionName(section, InventoryReport.GetReaderValue(reader));
+                else
+                  InventoryReport.AddLine(this.lines, InventoryReport.GetReaderValue(reader));
+                break;
+            }
           }
         }
-        // The reader is closed only after every line has been consumed, so the underlying
-        // TextReader is closed here as well.
-        InventoryReport.ReadNext(reader);
+        finally
+        {
+          // The reader is closed once every line has been consumed or a line has failed, so the
+          // underlying TextReader is closed here as well.
+          InventoryReport.ReadNext(reader);
+        }
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]

@@ -135,8 +135,8 @@ namespace Reporting
             }
 
             /// <summary>
-            /// An existing entry gets the new value, and its remark is replaced with this section's
-            /// own comment. A new entry gets no remark.
+            /// An existing entry gets the new value and keeps its remark. A new entry gets no
+            /// remark.
             /// </summary>
             public void SetValue(string key, string value)
             {
@@ -145,7 +145,6 @@ namespace Reporting
                 {
                     entry = (IniFormat.ConfigEntry)this.m08rMnRl4r[key];
                     entry.SetValue(value);
-                    entry.SetRemark(this.SwKrwiQqaf);
                 }
                 else
                 {

@@ -173,11 +173,16 @@ namespace Reporting
             {
                 if (!this.disposed)
                 {
-                    this.writer.Close();
-
-                    if (this.stream != null)
+                    // From the finalizer the writer and stream may be finalized already, so they
+                    // are closed only on Dispose.
+                    if (e)
                     {
-                        this.stream.Close();
+                        this.writer.Close();
+
+                        if (this.stream != null)
+                        {
+                            this.stream.Close();
+                        }
                     }
                     this.disposed = true;
                     if (e)

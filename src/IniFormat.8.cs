@@ -98,7 +98,12 @@ namespace Reporting
             public void Remove(object key)
             {
                 HashRemove(hashTable, key);
-                ListRemoveAt(orderedEntries, IndexOfKey(key));
+                // An absent key has no index, and removing it does nothing.
+                int index = IndexOfKey(key);
+                if (index >= 0)
+                {
+                    ListRemoveAt(orderedEntries, index);
+                }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -49,32 +49,43 @@ namespace Reporting
                     Location = StripPrefix(e, Location);
                 }
 
-                if (Path.Length > 0)
+                if (GetLength(Path) > 0)
                 {
                     Path = StripPrefix(e, Path);
                 }
 
                 // o picks the format: false writes the built report text, true writes the plain
                 // export bytes.
-                if (!o)
+                try
                 {
-                    WriteText(BuildReport(false, false), e);
+                    if (!o)
+                    {
+                        WriteText(BuildReport(false, false), e);
+                    }
+                    else
+                    {
+                        byte[] data = ExportPlain();
+                        // FileMode.Create overwrites any existing file at e.
+                        FileStream stream = new FileStream(e, FileMode.Create, FileAccess.ReadWrite);
+                        try
+                        {
+                            WriteStream(stream, data, 0, data.Length);
+                        }
+                        finally
+                        {
+                            CloseStream(stream);
+                        }
+                    }
                 }
-                else
+                finally
                 {
-                    byte[] data = ExportPlain();
-                    // FileMode.Create overwrites any existing file at e.
-                    FileStream stream = new FileStream(e, FileMode.Create, FileAccess.ReadWrite);
-                    WriteStream(stream, data, 0, data.Length);
-                    CloseStream(stream);
+                    Summary = summary;
+                    Header = header;
+                    Path = path;
+                    Location = location;
+                    Body2 = body;
+                    Author = author;
                 }
-
-                Summary = summary;
-                Header = header;
-                Path = path;
-                Location = location;
-                Body2 = body;
-                Author = author;
             }
         }
     }

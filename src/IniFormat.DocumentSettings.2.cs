@@ -226,9 +226,7 @@ namespace Reporting {
                 if (GetLength(Author) > 0) {
                     Author = CombinePath(basePath, Author);
                 }
-                // Path is read directly here, so a null Path throws where the other fields,
-                // checked through GetLength, do not.
-                if (Path.Length > 0) {
+                if (GetLength(Path) > 0) {
                     Path = CombinePath(basePath, Path);
                 }
                 if (GetLength(Location) > 0) {

@@ -40,6 +40,9 @@ namespace Reporting.Tests
             // A repeated section replaces the earlier one.
             Assert.Null(sections["Repeated"].GetValue("old"));
             Assert.Equal("2", sections["Repeated"].GetValue("new"));
+            // Removing an absent section does nothing.
+            sections.Remove("Absent");
+            Assert.Equal(3, sections.Count);
         }
 
         [Fact]
@@ -60,6 +63,13 @@ namespace Reporting.Tests
                 () => new IniFormat.InventoryReport(new MemoryStream(Encoding.UTF8.GetBytes(text))));
             Assert.Equal(line, fault.GetLineNumber());
             Assert.Equal(column, fault.GetColumnNumber());
+        }
+
+        [Fact]
+        public void KeyBeforeAnySectionIsAFormatError()
+        {
+            Assert.Throws<IniFormat.IniException>(
+                () => new IniFormat.InventoryReport(new MemoryStream(Encoding.UTF8.GetBytes("; top\nx=1\n[a]\n"))));
         }
 
         [Fact]
