@@ -12,7 +12,7 @@ namespace Reporting
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
         internal struct AdapterInfoTable
         {
-            public IntPtr rf1TgqG8W3;
+            public IntPtr Next;
 
             public int ComboIndex;
 
@@ -22,10 +22,10 @@ namespace Reporting
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 132)]
             public string Description;
 
-            public uint n70TKCYXME;
+            public uint AddressLength;
 
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-            public byte[] M3kThYO3x2;
+            public byte[] Address;
         }
     }
 }

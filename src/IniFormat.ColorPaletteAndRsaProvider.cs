@@ -262,14 +262,14 @@ namespace Reporting
 					{
 					case XmlNodeType.Element:
 						string name = reader.Name;
-						if (Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1790), ref modulus)
-							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1808), ref exponent)
-							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1828), ref primeP)
-							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1834), ref primeQ)
-							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1840), ref exponentP)
-							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1848), ref exponentQ)
-							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1856), ref coefficient)
-							|| Ba0QaQnDa1(reader, name, SecureResourceLoader.DecryptText(1876), ref privateExponent))
+						if (TryReadElement(reader, name, SecureResourceLoader.DecryptText(1790), ref modulus)
+							|| TryReadElement(reader, name, SecureResourceLoader.DecryptText(1808), ref exponent)
+							|| TryReadElement(reader, name, SecureResourceLoader.DecryptText(1828), ref primeP)
+							|| TryReadElement(reader, name, SecureResourceLoader.DecryptText(1834), ref primeQ)
+							|| TryReadElement(reader, name, SecureResourceLoader.DecryptText(1840), ref exponentP)
+							|| TryReadElement(reader, name, SecureResourceLoader.DecryptText(1848), ref exponentQ)
+							|| TryReadElement(reader, name, SecureResourceLoader.DecryptText(1856), ref coefficient)
+							|| TryReadElement(reader, name, SecureResourceLoader.DecryptText(1876), ref privateExponent))
 						{
 							continue;
 						}
@@ -303,16 +303,16 @@ namespace Reporting
 			public override RSAParameters ExportParameters(bool includePrivateParameters)
 			{
 				RSAParameters parameters = default(RSAParameters);
-				parameters.Modulus = modulus.cToT92LQNJ();
-				parameters.Exponent = exponent.cToT92LQNJ();
+				parameters.Modulus = modulus.ToByteArray();
+				parameters.Exponent = exponent.ToByteArray();
 				if (includePrivateParameters)
 				{
-					parameters.P = primeP.cToT92LQNJ();
-					parameters.Q = primeQ.cToT92LQNJ();
-					parameters.DP = exponentP.cToT92LQNJ();
-					parameters.DQ = exponentQ.cToT92LQNJ();
-					parameters.InverseQ = coefficient.cToT92LQNJ();
-					parameters.D = privateExponent.cToT92LQNJ();
+					parameters.P = primeP.ToByteArray();
+					parameters.Q = primeQ.ToByteArray();
+					parameters.DP = exponentP.ToByteArray();
+					parameters.DQ = exponentQ.ToByteArray();
+					parameters.InverseQ = coefficient.ToByteArray();
+					parameters.D = privateExponent.ToByteArray();
 				}
 				return parameters;
 			}
@@ -333,9 +333,9 @@ namespace Reporting
 				{
 					throw new ArgumentException(SecureResourceLoader.DecryptText(1980));
 				}
-				value = (LargeNumber)vEnMQj0V4I2q287Kp6J(value, exponent, modulus);
-				byte[] result = value.cToT92LQNJ();
-				return qAqQemMoHw(result, keyByteSize);
+				value = (LargeNumber)ModularPower(value, exponent, modulus);
+				byte[] result = value.ToByteArray();
+				return PadLeft(result, keyByteSize);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -354,9 +354,9 @@ namespace Reporting
 				{
 					throw new ArgumentException(SecureResourceLoader.DecryptText(1980));
 				}
-				value = (LargeNumber)vEnMQj0V4I2q287Kp6J(value, privateExponent, modulus);
-				byte[] result = value.cToT92LQNJ();
-				return qAqQemMoHw(result, keyByteSize);
+				value = (LargeNumber)ModularPower(value, privateExponent, modulus);
+				byte[] result = value.ToByteArray();
+				return PadLeft(result, keyByteSize);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]

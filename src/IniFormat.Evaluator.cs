@@ -22,7 +22,7 @@ namespace Reporting
             /// (left - right) mod modulus, never negative.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public LargeNumber KvJT0FesIY(LargeNumber left, LargeNumber right)
+            public LargeNumber Subtract(LargeNumber left, LargeNumber right)
             {
                 BigInteger difference = ((BigInteger)left - right) % modulus;
                 return (LargeNumber)(difference.Sign < 0 ? difference + modulus : difference);

@@ -18,9 +18,9 @@ namespace Reporting
             {
                 // A one-word modulus goes through the single-word conversion of value instead of
                 // the loop.
-                if (modulus.rfPT5sqK4t == 1u)
+                if (modulus.wordCount == 1u)
                 {
-                    return (LargeNumber)ToObject(ConvertToUInt(value, modulus.pL1TpQg5Jp[0]));
+                    return (LargeNumber)ToObject(ConvertToUInt(value, modulus.words[0]));
                 }
 
                 // coefficients holds the last two Bezout coefficients for value, seeded as 0 and
@@ -79,7 +79,7 @@ namespace Reporting
 
             internal static void ReleaseValue(object value)
             {
-                ((LargeNumber)value).JvdTT9Xmuf();
+                ((LargeNumber)value).Clear();
             }
 
             internal static object ToObject(uint value)
@@ -89,7 +89,7 @@ namespace Reporting
 
             internal static ComparisonResult Compare(object left, object right)
             {
-                return V94TjDAYOq((LargeNumber)left, (LargeNumber)right);
+                return CompareNumbers((LargeNumber)left, (LargeNumber)right);
             }
 
             internal static object ToNumeric(int value)
@@ -119,17 +119,17 @@ namespace Reporting
 
             internal static uint ConvertToUInt(object value, uint modulus)
             {
-                return JZmT48lQDp((LargeNumber)value, modulus);
+                return ModularInverse((LargeNumber)value, modulus);
             }
 
             internal static object Apply(object evaluator, object left, object right)
             {
-                return ((Evaluator)evaluator).KvJT0FesIY((LargeNumber)left, (LargeNumber)right);
+                return ((Evaluator)evaluator).Subtract((LargeNumber)left, (LargeNumber)right);
             }
 
             internal static object Combine(object left, object right)
             {
-                return nVGTu6EmFE((LargeNumber)left, (LargeNumber)right);
+                return DivideWithRemainder((LargeNumber)left, (LargeNumber)right);
             }
 
             internal static bool IsNotEqualTo(object value, uint other)
@@ -178,9 +178,9 @@ namespace Reporting
                         // Only the first entry is read; each address byte is appended in the
                         // format from resource 996, so the length is twice the byte count when
                         // that is a two-digit hex format.
-                        for (int index = 0; index < adapter.n70TKCYXME; index++)
+                        for (int index = 0; index < adapter.AddressLength; index++)
                         {
-                            address += adapter.M3kThYO3x2[index].ToString(SecureResourceLoader.DecryptText(996));
+                            address += adapter.Address[index].ToString(SecureResourceLoader.DecryptText(996));
                         }
                     }
 
@@ -219,15 +219,15 @@ namespace Reporting
                         {
                             string address = string.Empty;
                             AdapterInfoTable adapter = (AdapterInfoTable)Marshal.PtrToStructure(current, typeof(AdapterInfoTable));
-                            for (int index = 0; index < adapter.n70TKCYXME; index++)
+                            for (int index = 0; index < adapter.AddressLength; index++)
                             {
-                                address += adapter.M3kThYO3x2[index].ToString(SecureResourceLoader.DecryptText(996));
+                                address += adapter.Address[index].ToString(SecureResourceLoader.DecryptText(996));
                             }
                             addresses.Add(address);
                             // Each entry links to the next through this pointer into the same
                             // buffer, so the buffer must stay allocated until the walk ends and is
                             // freed only once.
-                            current = adapter.rf1TgqG8W3;
+                            current = adapter.Next;
                         }
                         while (current != IntPtr.Zero);
                     }

@@ -15,9 +15,9 @@ namespace Reporting
             /// <summary>
             /// Words in use.
             /// </summary>
-            internal uint rfPT5sqK4t;
+            internal uint wordCount;
 
-            internal uint[] pL1TpQg5Jp;
+            internal uint[] words;
 
             /// <summary>
             /// Reads an unsigned big-endian number.
@@ -33,21 +33,21 @@ namespace Reporting
             {
                 // An unsigned array has no sign byte, so the last word is the highest in use.
                 byte[] bytes = value.ToByteArray(true, false);
-                pL1TpQg5Jp = new uint[(bytes.Length + 3) / 4];
+                words = new uint[(bytes.Length + 3) / 4];
                 for (int i = 0; i < bytes.Length; i++)
                 {
-                    pL1TpQg5Jp[i / 4] |= (uint)bytes[i] << (8 * (i % 4));
+                    words[i / 4] |= (uint)bytes[i] << (8 * (i % 4));
                 }
-                rfPT5sqK4t = (uint)pL1TpQg5Jp.Length;
+                wordCount = (uint)words.Length;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static implicit operator BigInteger(LargeNumber number)
             {
-                byte[] bytes = new byte[number.rfPT5sqK4t * 4];
+                byte[] bytes = new byte[number.wordCount * 4];
                 for (int i = 0; i < bytes.Length; i++)
                 {
-                    bytes[i] = (byte)(number.pL1TpQg5Jp[i / 4] >> (8 * (i % 4)));
+                    bytes[i] = (byte)(number.words[i / 4] >> (8 * (i % 4)));
                 }
                 return new BigInteger(bytes, true, false);
             }
@@ -122,7 +122,7 @@ namespace Reporting
             /// Big-endian bytes without leading zeros.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public byte[] cToT92LQNJ()
+            public byte[] ToByteArray()
             {
                 return ((BigInteger)this).ToByteArray(true, true);
             }
@@ -131,9 +131,9 @@ namespace Reporting
             /// Zeroes the words, so a key's value does not stay in memory.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void JvdTT9Xmuf()
+            public void Clear()
             {
-                Array.Clear(pL1TpQg5Jp, 0, pL1TpQg5Jp.Length);
+                Array.Clear(words, 0, words.Length);
             }
         }
     }

@@ -9,22 +9,22 @@ namespace Reporting
     {
         internal sealed partial class LicenseRecord
         {
-            private IniFormat.NodeDictionary m08rMnRl4r;
+            private IniFormat.NodeDictionary entries;
 
-            private string NpnrLxFUC3;
+            private string name;
 
-            private string SwKrwiQqaf;
+            private string comment;
 
             /// <summary>
             /// Counts the comment lines added, so each gets its own key.
             /// </summary>
-            private int KbcrBOJLk2;
+            private int commentLineCount;
 
             public LicenseRecord(string name, string comment)
             {
-                this.m08rMnRl4r = new IniFormat.NodeDictionary();
-                this.NpnrLxFUC3 = name;
-                this.SwKrwiQqaf = comment;
+                this.entries = new IniFormat.NodeDictionary();
+                this.name = name;
+                this.comment = comment;
             }
 
             /// <summary>
@@ -38,7 +38,7 @@ namespace Reporting
             {
                 get
                 {
-                    return this.NpnrLxFUC3;
+                    return this.name;
                 }
             }
 
@@ -46,7 +46,7 @@ namespace Reporting
             {
                 get
                 {
-                    return this.SwKrwiQqaf;
+                    return this.comment;
                 }
             }
 
@@ -57,7 +57,7 @@ namespace Reporting
             {
                 get
                 {
-                    return this.m08rMnRl4r.Count;
+                    return this.entries.Count;
                 }
             }
 
@@ -73,7 +73,7 @@ namespace Reporting
                 }
                 else
                 {
-                    result = (string)((IniFormat.ConfigEntry)this.m08rMnRl4r[key]).GetValue();
+                    result = (string)((IniFormat.ConfigEntry)this.entries[key]).GetValue();
                 }
                 return result;
             }
@@ -84,7 +84,7 @@ namespace Reporting
             /// </summary>
             public IniFormat.ConfigEntry GetEntry(int index)
             {
-                return (IniFormat.ConfigEntry)this.m08rMnRl4r[index];
+                return (IniFormat.ConfigEntry)this.entries[index];
             }
 
             /// <summary>
@@ -96,9 +96,9 @@ namespace Reporting
                 ArrayList arrayList = new ArrayList();
                 IniFormat.ConfigEntry entry = null;
                 int i = 0;
-                while (i < this.m08rMnRl4r.Count)
+                while (i < this.entries.Count)
                 {
-                    entry = (IniFormat.ConfigEntry)this.m08rMnRl4r[i];
+                    entry = (IniFormat.ConfigEntry)this.entries[i];
                     if (entry.GetKind() == IniFormat.IniLineKind.Key)
                     {
                         arrayList.Add(entry.Name);
@@ -113,7 +113,7 @@ namespace Reporting
             public bool ContainsKey(string key)
             {
                 // A missing key is detected by the indexer returning null.
-                return this.m08rMnRl4r[key] != null;
+                return this.entries[key] != null;
             }
 
             /// <summary>
@@ -123,14 +123,14 @@ namespace Reporting
             {
                 if (this.ContainsKey(key))
                 {
-                    IniFormat.ConfigEntry entry = (IniFormat.ConfigEntry)this.m08rMnRl4r[key];
+                    IniFormat.ConfigEntry entry = (IniFormat.ConfigEntry)this.entries[key];
                     entry.SetValue(value);
                     entry.SetRemark(comment);
                 }
                 else
                 {
                     IniFormat.ConfigEntry entry = new IniFormat.ConfigEntry(key, value, IniFormat.IniLineKind.Key, comment);
-                    this.m08rMnRl4r.Add(key, entry);
+                    this.entries.Add(key, entry);
                 }
             }
 
@@ -143,13 +143,13 @@ namespace Reporting
                 IniFormat.ConfigEntry entry = null;
                 if (this.ContainsKey(key))
                 {
-                    entry = (IniFormat.ConfigEntry)this.m08rMnRl4r[key];
+                    entry = (IniFormat.ConfigEntry)this.entries[key];
                     entry.SetValue(value);
                 }
                 else
                 {
                     entry = new IniFormat.ConfigEntry(key, value, IniFormat.IniLineKind.Key, null);
-                    this.m08rMnRl4r.Add(key, entry);
+                    this.entries.Add(key, entry);
                 }
             }
 
@@ -160,10 +160,10 @@ namespace Reporting
             /// </summary>
             public void AddComment(string text)
             {
-                string key = "CommentLine" + this.KbcrBOJLk2;
+                string key = "CommentLine" + this.commentLineCount;
                 IniFormat.ConfigEntry entry = new IniFormat.ConfigEntry(key, null, IniFormat.IniLineKind.Empty, text);
-                this.m08rMnRl4r.Add(key, entry);
-                this.KbcrBOJLk2++;
+                this.entries.Add(key, entry);
+                this.commentLineCount++;
             }
 
             /// <summary>
@@ -181,7 +181,7 @@ namespace Reporting
             {
                 if (this.ContainsKey(key))
                 {
-                    this.m08rMnRl4r.Remove(key);
+                    this.entries.Remove(key);
                 }
             }
         }

@@ -8,7 +8,7 @@ namespace Reporting
     {
         private sealed partial class OperatorHelpers
         {
-            internal static ComparisonResult V94TjDAYOq(LargeNumber left, LargeNumber right)
+            internal static ComparisonResult CompareNumbers(LargeNumber left, LargeNumber right)
             {
                 return (ComparisonResult)Math.Sign(((BigInteger)left).CompareTo(right));
             }
@@ -16,7 +16,7 @@ namespace Reporting
             /// <summary>
             /// The quotient in element 0 and the remainder in element 1.
             /// </summary>
-            internal static LargeNumber[] nVGTu6EmFE(LargeNumber left, LargeNumber right)
+            internal static LargeNumber[] DivideWithRemainder(LargeNumber left, LargeNumber right)
             {
                 BigInteger remainder;
                 BigInteger quotient = BigInteger.DivRem(left, right, out remainder);
@@ -26,7 +26,7 @@ namespace Reporting
             /// <summary>
             /// Inverse of value modulo a one-word modulus, by the extended Euclidean algorithm.
             /// </summary>
-            internal static uint JZmT48lQDp(LargeNumber value, uint modulus)
+            internal static uint ModularInverse(LargeNumber value, uint modulus)
             {
                 long coefficient = 0, nextCoefficient = 1, remainder = modulus, nextRemainder = value % modulus;
                 while (nextRemainder != 0)

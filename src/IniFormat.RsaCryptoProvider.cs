@@ -22,7 +22,7 @@ namespace Reporting
             /// value to the power exponent, modulo modulus, by square and multiply.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static LargeNumber vEnMQj0V4I2q287Kp6J(LargeNumber value, LargeNumber exponent, LargeNumber modulus)
+            internal static LargeNumber ModularPower(LargeNumber value, LargeNumber exponent, LargeNumber modulus)
             {
                 LargeNumber result = 1;
                 LargeNumber power = value % modulus;
@@ -42,7 +42,7 @@ namespace Reporting
             /// Left-pads data with zeros to length bytes.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static byte[] qAqQemMoHw(byte[] data, int length)
+            internal static byte[] PadLeft(byte[] data, int length)
             {
                 byte[] padded = new byte[length];
                 Array.Copy(data, 0, padded, length - data.Length, data.Length);
@@ -66,7 +66,7 @@ namespace Reporting
             /// When the element is the one expected, reads its Base64 text into field.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static bool Ba0QaQnDa1(XmlReader reader, string name, string expected, ref LargeNumber field)
+            internal static bool TryReadElement(XmlReader reader, string name, string expected, ref LargeNumber field)
             {
                 if (name != expected)
                 {

@@ -19,7 +19,7 @@ namespace Reporting
 		private static string baseboardSerial = "";
 		private static bool baseboardSerialLoaded;
 		private static string systemUuid = "";
-		private static bool X14QptObog;
+		private static bool systemUuidLoaded;
 
 		/// <summary>
 		/// The ids that the flags select, in this order: processor id, baseboard serial, disk
@@ -297,7 +297,7 @@ namespace Reporting
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static string ReadSystemUuid()
 		{
-			if(X14QptObog)
+			if(systemUuidLoaded)
 				return systemUuid;
 				
 			try
@@ -335,7 +335,7 @@ namespace Reporting
 			}
 			// The flag is set even after a failure, so systemUuid keeps whatever value it had
 			// before.
-			X14QptObog = true;
+			systemUuidLoaded = true;
 			return systemUuid;
 		}
 	}
