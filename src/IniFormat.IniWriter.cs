@@ -75,17 +75,17 @@ namespace Reporting
 
             /// <summary>
             /// Closed makes every later write throw. Dispose tracks its own flag apart from this
-            /// state, so calling Dispose after Close2 still closes the writer again.
+            /// state, so calling Dispose after Close still closes the writer again.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void Close2()
+            public void Close()
             {
                 this.writer.Close();
                 this.state = WriterState.Closed;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void Flush2()
+            public void Flush()
             {
                 this.writer.Flush();
             }

@@ -60,7 +60,7 @@ namespace Reporting
         IEnumerator enumerator = (IEnumerator) InventoryReport.GetSectionEnumerator(this.lines);
         try
         {
-          while (InventoryReport.MoveNext2(enumerator))
+          while (InventoryReport.MoveNext(enumerator))
           {
             string line = (string) InventoryReport.GetCurrentItem(enumerator);
             InventoryReport.WriteLineOf(writer, line);
@@ -98,7 +98,7 @@ namespace Reporting
         }
         // Closing the IniWriter flushes the output at the end. Callers should not write to the
         // same TextWriter after WriteTo returns.
-        writer.Close2();
+        writer.Close();
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -236,7 +236,7 @@ namespace Reporting
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static bool MoveNext2(object enumerator)
+      internal static bool MoveNext(object enumerator)
       {
         return ((IEnumerator) enumerator).MoveNext();
       }

@@ -82,7 +82,7 @@ namespace Reporting
             /// the end of the order.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void Insert2(int index, object key, object value)
+            public void Insert(int index, object key, object value)
             {
                 if (index > Count)
                 {
@@ -107,7 +107,7 @@ namespace Reporting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void RemoveAt2(int index)
+            public void RemoveAt(int index)
             {
                 if (index >= Count)
                 {
