@@ -95,9 +95,9 @@ namespace Reporting
 				return this.valueBuffer.ToString();
 			}
 
-			public IniLineKind GetState()
+			public IniLineKind GetLineKind()
 			{
-				return this.state;
+				return this.lineKind;
 			}
 
 			public string GetComment()
@@ -120,19 +120,19 @@ namespace Reporting
 				return this.columnNumber;
 			}
 
-			public bool GetIsQuoted()
+			public bool GetUnquoteValues()
 			{
-				return this.isQuoted;
+				return this.unquoteValues;
 			}
 
-			public void SetIsQuoted(bool value)
+			public void SetUnquoteValues(bool value)
 			{
-				this.isQuoted = value;
+				this.unquoteValues = value;
 			}
 
-			public ReaderState GetToken()
+			public ReaderState GetReaderState()
 			{
-				return this.token;
+				return this.readerState;
 			}
 
 			public bool GetTrimValues()
@@ -145,14 +145,14 @@ namespace Reporting
 				this.trimValues = value;
 			}
 
-			public bool GetIsInitialized()
+			public bool GetParseValueComments()
 			{
-				return this.isInitialized;
+				return this.parseValueComments;
 			}
 
-			public void SetIsInitialized(bool value)
+			public void SetParseValueComments(bool value)
 			{
-				this.isInitialized = value;
+				this.parseValueComments = value;
 			}
 
 			public IniLineReader(string path)
@@ -170,9 +170,9 @@ namespace Reporting
 				bool result = false;
 				// Once end of file or closed is reached, further reads return false without
 				// touching the underlying reader.
-				if (this.token != ReaderState.EndOfFile && this.token != ReaderState.Closed)
+				if (this.readerState != ReaderState.EndOfFile && this.readerState != ReaderState.Closed)
 				{
-					this.token = ReaderState.Interactive;
+					this.readerState = ReaderState.Interactive;
 					result = this.ReadNext();
 				}
 				return result;
@@ -188,7 +188,7 @@ namespace Reporting
 				string line = this.reader.ReadLine();
 				if (line == null)
 				{
-					this.token = ReaderState.EndOfFile;
+					this.readerState = ReaderState.EndOfFile;
 					return false;
 				}
 				this.nameBuffer.Length = 0;
@@ -199,11 +199,11 @@ namespace Reporting
 				string text = line.Trim();
 				if (text.Length == 0)
 				{
-					this.state = IniLineKind.Empty;
+					this.lineKind = IniLineKind.Empty;
 				}
-				else if (Array.IndexOf(this.entrySeparators, text[0]) >= 0)
+				else if (Array.IndexOf(this.commentDelimiters, text[0]) >= 0)
 				{
-					this.state = IniLineKind.Empty;
+					this.lineKind = IniLineKind.Empty;
 					this.SetComment(text.Substring(1));
 				}
 				else if (text[0] == '[')
@@ -214,9 +214,9 @@ namespace Reporting
 						this.columnNumber = line.Length + 1;
 						throw new IniException(this, "Section header has no closing ']'");
 					}
-					this.state = IniLineKind.Section;
+					this.lineKind = IniLineKind.Section;
 					this.nameBuffer.Append(text.Substring(1, end - 1).Trim());
-					int comment = text.IndexOfAny(this.entrySeparators, end);
+					int comment = text.IndexOfAny(this.commentDelimiters, end);
 					if (comment >= 0)
 					{
 						this.SetComment(text.Substring(comment + 1));
@@ -230,12 +230,12 @@ namespace Reporting
 						this.columnNumber = line.Length + 1;
 						throw new IniException(this, "Key has no key/value separator");
 					}
-					this.state = IniLineKind.Key;
+					this.lineKind = IniLineKind.Key;
 					this.nameBuffer.Append(line.Substring(0, separator).Trim());
 					string value = line.Substring(separator + 1);
-					if (this.isInitialized)
+					if (this.parseValueComments)
 					{
-						int comment = value.IndexOfAny(this.entrySeparators);
+						int comment = value.IndexOfAny(this.commentDelimiters);
 						if (comment >= 0)
 						{
 							this.SetComment(value.Substring(comment + 1));
@@ -247,7 +247,7 @@ namespace Reporting
 					{
 						value = value.Trim();
 					}
-					if (this.isQuoted && value.Length > 1 && value[0] == '"' && value[value.Length - 1] == '"')
+					if (this.unquoteValues && value.Length > 1 && value[0] == '"' && value[value.Length - 1] == '"')
 					{
 						value = value.Substring(1, value.Length - 2);
 					}
@@ -267,13 +267,13 @@ namespace Reporting
 			/// Reads entries until a section header is reached or input runs out; returns false on
 			/// end of input, true when stopped on a section.
 			/// </summary>
-			public bool ReadNextEntry()
+			public bool SkipToSection()
 			{
 				bool result = false;
 				while (true)
 				{
 					result = this.ReadEntry();
-					if (this.state == IniLineKind.Section || !result)
+					if (this.lineKind == IniLineKind.Section || !result)
 					{
 						break;
 					}
@@ -291,12 +291,12 @@ namespace Reporting
 				while (true)
 				{
 					result = this.ReadEntry();
-					if (this.state == IniLineKind.Section)
+					if (this.lineKind == IniLineKind.Section)
 					{
 						result = false;
 						break;
 					}
-					if (this.state == IniLineKind.Key || !result)
+					if (this.lineKind == IniLineKind.Key || !result)
 					{
 						break;
 					}
@@ -310,7 +310,7 @@ namespace Reporting
 			/// </summary>
 			public void CloseReader()
 			{
-				this.token = ReaderState.Closed;
+				this.readerState = ReaderState.Closed;
 				if (this.reader != null)
 				{
 					this.reader.Close();
@@ -378,11 +378,11 @@ namespace Reporting
 
 			private int columnNumber = 1;
 
-			private IniLineKind state = IniLineKind.None;
+			private IniLineKind lineKind = IniLineKind.None;
 
 			private TextReader reader;
 
-			private bool isQuoted;
+			private bool unquoteValues;
 
 			private StringBuilder nameBuffer = new StringBuilder();
 
@@ -390,7 +390,7 @@ namespace Reporting
 
 			private StringBuilder commentBuffer = new StringBuilder();
 
-			private ReaderState token = ReaderState.Initial;
+			private ReaderState readerState = ReaderState.Initial;
 
 			private bool hasComment;
 
@@ -398,9 +398,9 @@ namespace Reporting
 
 			private bool trimValues;
 
-			private bool isInitialized = true;
+			private bool parseValueComments = true;
 
-			private char[] entrySeparators = new char[]
+			private char[] commentDelimiters = new char[]
 			{
 				';'
 			};

@@ -347,9 +347,9 @@ namespace Reporting {
             [MethodImpl
             (MethodImplOptions.NoInlining)]
             internal static object GetReaderStream(object report) {
-                // Returns the report's current token, which the record lookup in ApplyLicense
+                // Returns the report's sections, which the record lookup in ApplyLicense
                 // searches.
-                return ((InventoryReport)report).CurrentToken();
+                return ((InventoryReport)report).GetSections();
             }
             [MethodImpl
             (MethodImplOptions.NoInlining)]

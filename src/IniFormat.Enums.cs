@@ -30,7 +30,7 @@ namespace Reporting
         }
 
         /// <summary>
-        /// How InventoryReport.ReadLine sets up its line reader.
+        /// How InventoryReport.CreateReader sets up its line reader.
         /// </summary>
         internal enum ITokenSource
         {

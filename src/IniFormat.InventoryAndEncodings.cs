@@ -38,7 +38,7 @@ namespace Reporting {
 						} else {
 							record.SetValue("DriverDate", "", "");
 						}
-						value.CurrentToken().Add(record);
+						value.GetSections().Add(record);
 						break;
 					}
 				}
@@ -54,7 +54,7 @@ namespace Reporting {
 						} else {
 							record.SetValue("Model", "", "");
 						}
-						value.CurrentToken().Add(record);
+						value.GetSections().Add(record);
 						break;
 					}
 				}
@@ -80,7 +80,7 @@ namespace Reporting {
 						} else {
 							record.SetValue("Product", "", "");
 						}
-						value.CurrentToken().Add(record);
+						value.GetSections().Add(record);
 						break;
 					}
 				}

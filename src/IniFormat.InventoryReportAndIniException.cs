@@ -11,7 +11,7 @@ namespace Reporting
     internal sealed partial class InventoryReport
     {
       private ArrayList lines;
-      private IniFormat.IInventorySink currentToken;
+      private IniFormat.IInventorySink sections;
 
       /// <summary>
       /// An empty document: no leading lines and no sections.
@@ -20,7 +20,7 @@ namespace Reporting
       public InventoryReport()
       {
         this.lines = new ArrayList();
-        this.currentToken = new IniFormat.IInventorySink();
+        this.sections = new IniFormat.IInventorySink();
       }
 
       /// <summary>
@@ -30,23 +30,23 @@ namespace Reporting
       public InventoryReport(Stream stream)
         : this()
       {
-        this.ParseLine(this.ReadLine(new StreamReader(stream), IniFormat.ITokenSource.Standard));
+        this.Parse(this.CreateReader(new StreamReader(stream), IniFormat.ITokenSource.Standard));
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       public InventoryReport(string path)
         : this()
       {
-        this.ParseLine(this.ReadLine(new StreamReader(path), IniFormat.ITokenSource.Standard));
+        this.Parse(this.CreateReader(new StreamReader(path), IniFormat.ITokenSource.Standard));
       }
 
       /// <summary>
       /// The document's sections, in list order.
       /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
-      public IniFormat.IInventorySink CurrentToken()
+      public IniFormat.IInventorySink GetSections()
       {
-        return this.currentToken;
+        return this.sections;
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -57,13 +57,13 @@ namespace Reporting
         IniFormat.LicenseRecord section = null;
         // Lines collected before the first section header are written first. This keeps the
         // document's leading comments above the first section when saving.
-        IEnumerator enumerator = (IEnumerator) InventoryReport.GetSectionEnumerator(this.lines);
+        IEnumerator enumerator = (IEnumerator) InventoryReport.GetLineEnumerator(this.lines);
         try
         {
           while (InventoryReport.MoveNext(enumerator))
           {
             string line = (string) InventoryReport.GetCurrentItem(enumerator);
-            InventoryReport.WriteLineOf(writer, line);
+            InventoryReport.WriteComment(writer, line);
           }
         }
         finally
@@ -76,10 +76,10 @@ namespace Reporting
         }
         // Sections are written in list order, and each is followed by its own entries before the
         // next header. This keeps every key under the section it was parsed into.
-        for (int sectionIndex = 0; sectionIndex < this.currentToken.Count; ++sectionIndex)
+        for (int sectionIndex = 0; sectionIndex < this.sections.Count; ++sectionIndex)
         {
-          section = (IniFormat.LicenseRecord) InventoryReport.GetSection(this.currentToken, sectionIndex);
-          InventoryReport.WriteEntry(writer, InventoryReport.GetSectionName(section), InventoryReport.GetSectionValue(section));
+          section = (IniFormat.LicenseRecord) InventoryReport.GetSection(this.sections, sectionIndex);
+          InventoryReport.WriteSection(writer, InventoryReport.GetSectionName(section), InventoryReport.GetSectionComment(section));
           for (int entryIndex = 0; entryIndex < InventoryReport.GetEntryCount(section); ++entryIndex)
           {
             entry = (IniFormat.ConfigEntry) InventoryReport.GetEntry(section, entryIndex);
@@ -91,7 +91,7 @@ namespace Reporting
                 InventoryReport.WriteEntryWithComment(writer, InventoryReport.GetEntryName(entry), InventoryReport.GetEntryValue(entry), InventoryReport.GetEntryComment(entry));
                 break;
               case IniFormat.IniLineKind.Empty:
-                InventoryReport.WriteLineOf(writer, InventoryReport.GetEntryComment(entry));
+                InventoryReport.WriteComment(writer, InventoryReport.GetEntryComment(entry));
                 break;
             }
           }
@@ -117,18 +117,18 @@ namespace Reporting
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      private void ParseLine(IniFormat.IniLineReader reader)
+      private void Parse(IniFormat.IniLineReader reader)
       {
         bool sectionFound;
         IniFormat.LicenseRecord section;
-        reader.SetIsQuoted(false);
+        reader.SetUnquoteValues(false);
         sectionFound = false;
         section = null;
         // The loop runs for as long as ReadEntry reports that another line was read, so each pass
         // handles exactly one line of the input.
         try
         {
-          while (InventoryReport.IsAtEnd(reader))
+          while (InventoryReport.ReadEntry(reader))
           {
             switch (InventoryReport.GetLineKind(reader))
             {
@@ -137,24 +137,24 @@ namespace Reporting
                 // A repeated section name replaces the earlier one. The old section and its entries
                 // are dropped before the new one is added, so only the last occurrence of a name
                 // survives.
-                if (this.currentToken[(string) InventoryReport.GetReaderName(reader)] != null)
-                  InventoryReport.RemoveSection(this.currentToken, InventoryReport.GetReaderName(reader));
-                section = new IniFormat.LicenseRecord((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderValue(reader));
-                InventoryReport.AddSection(this.currentToken, section);
+                if (this.sections[(string) InventoryReport.GetReaderName(reader)] != null)
+                  InventoryReport.RemoveSection(this.sections, InventoryReport.GetReaderName(reader));
+                section = new IniFormat.LicenseRecord((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderComment(reader));
+                InventoryReport.AddSection(this.sections, section);
                 break;
               case IniFormat.IniLineKind.Key:
                 if (section == null)
                   throw new IniFormat.IniException("Key is outside of a section");
-                section.SetValue((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderComment(reader), reader.GetComment());
+                section.SetValue((string) InventoryReport.GetReaderName(reader), (string) InventoryReport.GetReaderValue(reader), reader.GetComment());
                 break;
               // Comment and blank lines belong to the most recent section once any section header
               // has been seen. Before the first header they are kept in the document's own line
               // list, which WriteTo emits ahead of all sections.
               case IniFormat.IniLineKind.Empty:
                 if (sectionFound)
-                  InventoryReport.SetSectionName(section, InventoryReport.GetReaderValue(reader));
+                  InventoryReport.AddComment(section, InventoryReport.GetReaderComment(reader));
                 else
-                  InventoryReport.AddLine(this.lines, InventoryReport.GetReaderValue(reader));
+                  InventoryReport.AddLine(this.lines, InventoryReport.GetReaderComment(reader));
                 break;
             }
           }
@@ -163,12 +163,12 @@ namespace Reporting
         {
           // The reader is closed once every line has been consumed or a line has failed, so the
           // underlying TextReader is closed here as well.
-          InventoryReport.ReadNext(reader);
+          InventoryReport.CloseReader(reader);
         }
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      private IniFormat.IniLineReader ReadLine(TextReader textReader, IniFormat.ITokenSource style)
+      private IniFormat.IniLineReader CreateReader(TextReader textReader, IniFormat.ITokenSource style)
       {
         IniFormat.IniLineReader reader = new IniFormat.IniLineReader(textReader);
         // Any style not listed keeps the reader's default settings.
@@ -177,8 +177,8 @@ namespace Reporting
           case IniFormat.ITokenSource.ColonStyle:
             // Colon style turns off the default handling before setting ':' as the only key/value
             // separator. A line like "name: value" then splits at the colon.
-            reader.SetIsInitialized(false);
-            InventoryReport.SetDelimiters(reader, new char[1]
+            reader.SetParseValueComments(false);
+            InventoryReport.SetKeyValueSeparators(reader, new char[1]
             {
               ':'
             });
@@ -186,8 +186,8 @@ namespace Reporting
           case IniFormat.ITokenSource.TrimStyle:
             // Trim style likewise turns off the defaults, then enables trimming of values so
             // surrounding whitespace is not kept.
-            reader.SetIsInitialized(false);
-            InventoryReport.SetFlag(reader, true);
+            reader.SetParseValueComments(false);
+            InventoryReport.SetTrimValues(reader, true);
             break;
         }
         return reader;
@@ -218,7 +218,7 @@ namespace Reporting
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static object GetSectionEnumerator(object list)
+      internal static object GetLineEnumerator(object list)
       {
         return ((ArrayList) list).GetEnumerator();
       }
@@ -230,7 +230,7 @@ namespace Reporting
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static void WriteLineOf(object writer, object text)
+      internal static void WriteComment(object writer, object text)
       {
         ((IniFormat.IniWriter) writer).WriteField((string) text);
       }
@@ -260,13 +260,13 @@ namespace Reporting
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static object GetSectionValue(object section)
+      internal static object GetSectionComment(object section)
       {
         return ((IniFormat.LicenseRecord) section).Comment;
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static void WriteEntry(object writer, object name, object comment)
+      internal static void WriteSection(object writer, object name, object comment)
       {
         ((IniFormat.IniWriter) writer).WriteSectionEntry((string) name, (string) comment);
       }
@@ -316,11 +316,11 @@ namespace Reporting
       [MethodImpl(MethodImplOptions.NoInlining)]
       internal static IniFormat.IniLineKind GetLineKind(object reader)
       {
-        return ((IniFormat.IniLineReader) reader).GetState();
+        return ((IniFormat.IniLineReader) reader).GetLineKind();
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static object GetReaderValue(object reader)
+      internal static object GetReaderComment(object reader)
       {
         return ((IniFormat.IniLineReader) reader).GetComment();
       }
@@ -335,7 +335,7 @@ namespace Reporting
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static void SetSectionName(object section, object comment)
+      internal static void AddComment(object section, object comment)
       {
         ((IniFormat.LicenseRecord) section).AddComment((string) comment);
       }
@@ -359,7 +359,7 @@ namespace Reporting
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static object GetReaderComment(object reader)
+      internal static object GetReaderValue(object reader)
       {
         return ((IniFormat.IniLineReader) reader).GetValueText();
       }
@@ -369,7 +369,7 @@ namespace Reporting
       /// input.
       /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static bool IsAtEnd(object reader)
+      internal static bool ReadEntry(object reader)
       {
         return ((IniFormat.IniLineReader) reader).ReadEntry();
       }
@@ -378,19 +378,19 @@ namespace Reporting
       /// This closes the reader rather than advancing it.
       /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static void ReadNext(object reader)
+      internal static void CloseReader(object reader)
       {
         ((IniFormat.IniLineReader) reader).CloseReader();
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static void SetDelimiters(object reader, object separators)
+      internal static void SetKeyValueSeparators(object reader, object separators)
       {
         ((IniFormat.IniLineReader) reader).SetKeyValueSeparators((char[]) separators);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      internal static void SetFlag(object reader, bool value)
+      internal static void SetTrimValues(object reader, bool value)
       {
         ((IniFormat.IniLineReader) reader).SetTrimValues(value);
       }

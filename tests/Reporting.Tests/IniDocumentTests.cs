@@ -23,7 +23,7 @@ namespace Reporting.Tests
 
         private static void AssertDocument(IniFormat.InventoryReport report)
         {
-            IniFormat.IInventorySink sections = report.CurrentToken();
+            IniFormat.IInventorySink sections = report.GetSections();
             Assert.Equal(3, sections.Count);
             Assert.Equal(new[] { "First", "Second", "Repeated" }, new[] { sections[0].Name, sections[1].Name, sections[2].Name });
             IniFormat.LicenseRecord first = sections["First"];

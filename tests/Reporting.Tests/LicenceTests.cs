@@ -41,7 +41,7 @@ namespace Reporting.Tests
             Assert.False(settings.HasIcon);
             Assert.Equal(new byte[] { 1, 2, 3 }, settings.KeyData);
             Assert.Equal("2", settings.Properties["b"]);
-            Assert.Equal("v", settings.Body.CurrentToken()["B"].GetValue("k"));
+            Assert.Equal("v", settings.Body.GetSections()["B"].GetValue("k"));
         }
 
         [Fact]
@@ -78,8 +78,8 @@ namespace Reporting.Tests
                 Assert.Equal("", settings.Location);
             }
 
-            Assert.Equal("7", settings.DecodeReport(packed).CurrentToken()[L(12018)].GetValue(L(10546)));
-            Assert.Equal("Title", settings.OpenLicenseStream(packedPath).CurrentToken()[L(12018)].GetValue(L(11974)));
+            Assert.Equal("7", settings.DecodeReport(packed).GetSections()[L(12018)].GetValue(L(10546)));
+            Assert.Equal("Title", settings.OpenLicenseStream(packedPath).GetSections()[L(12018)].GetValue(L(11974)));
         }
 
         [Fact]

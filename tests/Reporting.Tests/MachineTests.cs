@@ -16,7 +16,7 @@ namespace Reporting.Tests
         [Fact]
         public void CollectsDisplayDiskAndBoardRecords()
         {
-            IniFormat.IInventorySink records = IniFormat.CollectInventory().CurrentToken();
+            IniFormat.IInventorySink records = IniFormat.CollectInventory().GetSections();
             Assert.Equal(3, records.Count);
             IniFormat.LicenseRecord display = records["Display Card.VideoProcessor"];
             Assert.Equal("VGA Adapter", display.GetValue("Model"));
