@@ -55,7 +55,7 @@ namespace Reporting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public IniWriter(TextWriter e)
+            public IniWriter(TextWriter textWriter)
             {
                 // The defaults are ';' before a comment and '=' between key and value; both can be
                 // changed later through their properties.
@@ -63,10 +63,10 @@ namespace Reporting
                 this.keyValueSeparator = '=';
                 this.newLine = SecureResourceLoader.DecryptText(3284);
                 this.buffer = new StringBuilder();
-                this.writer = e;
+                this.writer = textWriter;
                 // The stream is kept only when the writer is a StreamWriter; for other TextWriter
                 // types BaseStream stays null and Dispose closes only the writer.
-                StreamWriter streamWriter = e as StreamWriter;
+                StreamWriter streamWriter = textWriter as StreamWriter;
                 if (streamWriter != null)
                 {
                     this.stream = streamWriter.BaseStream;
@@ -97,37 +97,37 @@ namespace Reporting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void WriteSection(string e)
+            public void WriteSection(string name)
             {
                 this.ThrowIfClosed();
                 // Any section header, with or without a trailing comment, moves the state to
                 // Section, which lets the key/value writes that follow pass EnsureOpen.
                 this.state = WriterState.Section;
-                this.WriteLine(LoadString(3292) + e + LoadString(3298));
+                this.WriteLine(LoadString(3292) + name + LoadString(3298));
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void WriteSectionEntry(string e, string o)
+            public void WriteSection(string name, string comment)
             {
                 this.ThrowIfClosed();
                 this.state = WriterState.Section;
-                this.WriteLine(LoadString(3292) + e + LoadString(3298) + this.FormatValue(o));
+                this.WriteLine(LoadString(3292) + name + LoadString(3298) + this.FormatComment(comment));
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void WriteKeyValue(string e, string o)
+            public void WriteKeyValue(string key, string value)
             {
                 // The key/value separator is written with a space on each side, for example "name
                 // = value".
                 this.EnsureOpen();
-                this.WriteLine(e + LoadString(320) + this.keyValueSeparator + LoadString(320) + this.QuoteValue(o));
+                this.WriteLine(key + LoadString(320) + this.keyValueSeparator + LoadString(320) + this.QuoteValue(value));
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void WriteKeyValueList(string e, string o, string s)
+            public void WriteKeyValue(string key, string value, string comment)
             {
                 this.EnsureOpen();
-                this.WriteLine(e + SecureResourceLoader.DecryptText(320) + this.keyValueSeparator + LoadString(320) + this.QuoteValue(o) + this.FormatValue(s));
+                this.WriteLine(key + SecureResourceLoader.DecryptText(320) + this.keyValueSeparator + LoadString(320) + this.QuoteValue(value) + this.FormatComment(comment));
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -145,7 +145,7 @@ namespace Reporting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void WriteField(string e)
+            public void WriteComment(string comment)
             {
                 this.ThrowIfClosed();
                 if (this.state == WriterState.Start)
@@ -153,9 +153,9 @@ namespace Reporting
                     this.state = WriterState.Comment;
                 }
 
-                if (e != null)
+                if (comment != null)
                 {
-                    this.WriteLine(string.Concat(this.separator, SecureResourceLoader.DecryptText(320), e));
+                    this.WriteLine(string.Concat(this.separator, SecureResourceLoader.DecryptText(320), comment));
                     return;
                 }
 
@@ -169,13 +169,13 @@ namespace Reporting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            protected virtual void Dispose(bool e)
+            protected virtual void Dispose(bool disposing)
             {
                 if (!this.disposed)
                 {
                     // From the finalizer the writer and stream may be finalized already, so they
                     // are closed only on Dispose.
-                    if (e)
+                    if (disposing)
                     {
                         this.writer.Close();
 
@@ -185,7 +185,7 @@ namespace Reporting
                         }
                     }
                     this.disposed = true;
-                    if (e)
+                    if (disposing)
                     {
                         GC.SuppressFinalize(this);
                     }
@@ -203,16 +203,16 @@ namespace Reporting
             /// removed from inside the quotes as well.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private string QuoteValue(string e)
+            private string QuoteValue(string value)
             {
                 string result;
                 if (this.quoteValues)
                 {
-                    result = this.StripNewlines('"' + e + '"');
+                    result = this.StripNewlines('"' + value + '"');
                 }
                 else
                 {
-                    result = this.StripNewlines(e);
+                    result = this.StripNewlines(value);
                 }
 
                 return result;
@@ -244,16 +244,16 @@ namespace Reporting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private string FormatValue(string e)
+            private string FormatComment(string comment)
             {
-                if (e != null)
+                if (comment != null)
                 {
                     return string.Concat(new object[]
                     {
                 LoadString(320),
                 this.separator,
                 LoadString(320),
-                e
+                comment
                     });
                 }
 
@@ -261,25 +261,25 @@ namespace Reporting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private void WriteBuffered(string e)
+            private void WriteIndented(string text)
             {
                 // Each write puts the buffer contents in front of the text; the buffer is created
                 // empty in the constructor.
-                this.writer.Write(this.buffer.ToString() + e);
+                this.writer.Write(this.buffer.ToString() + text);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private void WriteLine(string e)
+            private void WriteLine(string text)
             {
                 // Every line ends with the newLine string set in the constructor, not with the
                 // writer's own NewLine.
-                this.WriteBuffered(e + this.newLine);
+                this.WriteIndented(text + this.newLine);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private string StripNewlines(string e)
+            private string StripNewlines(string text)
             {
-                return e.Replace(SecureResourceLoader.DecryptText(3410), "");
+                return text.Replace(SecureResourceLoader.DecryptText(3410), "");
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -289,9 +289,9 @@ namespace Reporting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object LoadString(int e)
+            internal static object LoadString(int id)
             {
-                return SecureResourceLoader.DecryptText(e);
+                return SecureResourceLoader.DecryptText(id);
             }
         }
 
@@ -340,12 +340,12 @@ namespace Reporting
             /// Setting by position rejects an index below zero or at or past Count, so this setter
             /// never appends; the entry keeps its key and only the value changes.
             /// </summary>
-            public object this[int e]
+            public object this[int index]
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return ((DictionaryEntry)this.orderedEntries[e]).Value;
+                    return ((DictionaryEntry)this.orderedEntries[index]).Value;
                 }
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 set
@@ -353,13 +353,13 @@ namespace Reporting
                     object obj = null;
                     DictionaryEntry dictionaryEntry = default(DictionaryEntry);
 
-                    if (e < 0)
+                    if (index < 0)
                     {
                         throw new ArgumentOutOfRangeException((string)GetErrorMessage(3416));
                     }
-                    if (e < this.Count)
+                    if (index < this.Count)
                     {
-                        dictionaryEntry = (DictionaryEntry)this.orderedEntries[e];
+                        dictionaryEntry = (DictionaryEntry)this.orderedEntries[index];
                         obj = dictionaryEntry.Key;
                     }
                     else
@@ -368,33 +368,33 @@ namespace Reporting
                     }
                     // Both stores must be updated together: orderedEntries gives the position order
                     // and hashTable gives lookup by key, and Count and Keys read only orderedEntries.
-                    this.orderedEntries[e] = new DictionaryEntry(obj, value);
+                    this.orderedEntries[index] = new DictionaryEntry(obj, value);
 
                     this.hashTable[obj] = value;
                 }
             }
 
-            public object this[object e]
+            public object this[object key]
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    return this.hashTable[e];
+                    return this.hashTable[key];
                 }
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 set
                 {
                     // An existing key is updated in place so it keeps its original position; only
                     // a new key goes through Add and lands at the end.
-                    if (this.hashTable.Contains(e))
+                    if (this.hashTable.Contains(key))
                     {
-                        this.hashTable[e] = value;
+                        this.hashTable[key] = value;
                         // The position comes from IndexOfKey, and the entry is rebuilt with the
                         // same key so the ordered list and the table stay in step.
-                        this.orderedEntries[(int)IndexOfKey(e)] = new DictionaryEntry(e, value);
+                        this.orderedEntries[(int)IndexOfKey(key)] = new DictionaryEntry(key, value);
                         return;
                     }
-                    this.Add(e, value);
+                    this.Add(key, value);
                 }
             }
 

@@ -232,7 +232,7 @@ namespace Reporting
       [MethodImpl(MethodImplOptions.NoInlining)]
       internal static void WriteComment(object writer, object text)
       {
-        ((IniFormat.IniWriter) writer).WriteField((string) text);
+        ((IniFormat.IniWriter) writer).WriteComment((string) text);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -268,7 +268,7 @@ namespace Reporting
       [MethodImpl(MethodImplOptions.NoInlining)]
       internal static void WriteSection(object writer, object name, object comment)
       {
-        ((IniFormat.IniWriter) writer).WriteSectionEntry((string) name, (string) comment);
+        ((IniFormat.IniWriter) writer).WriteSection((string) name, (string) comment);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -298,7 +298,7 @@ namespace Reporting
       [MethodImpl(MethodImplOptions.NoInlining)]
       internal static void WriteEntryWithComment(object writer, object name, object value, object comment)
       {
-        ((IniFormat.IniWriter) writer).WriteKeyValueList((string) name, (string) value, (string) comment);
+        ((IniFormat.IniWriter) writer).WriteKeyValue((string) name, (string) value, (string) comment);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
