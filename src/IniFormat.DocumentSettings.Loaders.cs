@@ -454,7 +454,7 @@ namespace Reporting {
             }
             [MethodImpl
             (MethodImplOptions.NoInlining)]
-            internal static string StripPrefix(object file, object path) {
+            internal static string MakeRelative(object file, object path) {
                 // Only a path under the file's folder is made relative to it.
                 string relative = System.IO.Path.GetRelativePath(GetFolder(file), (string)path);
                 if (relative.StartsWith("..") || System.IO.Path.IsPathRooted(relative)) {

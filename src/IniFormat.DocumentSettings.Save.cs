@@ -8,7 +8,7 @@ namespace Reporting
         internal sealed partial class DocumentSettings
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void SaveReport(string e, bool o)
+            public void SaveReport(string fileName, bool packed)
             {
                 // Keep the current values so they can be put back once the file is written; the
                 // references are relative only while the save runs.
@@ -23,50 +23,50 @@ namespace Reporting
                 string location = Location;
 
                 // Empty references are left as they are; only non-empty ones are made relative to
-                // the target file e.
+                // the target file.
                 if (GetLength(Summary) > 0)
                 {
-                    Summary = StripPrefix(e, Summary);
+                    Summary = MakeRelative(fileName, Summary);
                 }
 
                 if (GetLength(Header) > 0)
                 {
-                    Header = StripPrefix(e, Header);
+                    Header = MakeRelative(fileName, Header);
                 }
 
                 if (GetLength(Body2) > 0)
                 {
-                    Body2 = StripPrefix(e, Body2);
+                    Body2 = MakeRelative(fileName, Body2);
                 }
 
                 if (Author.Length > 0)
                 {
-                    Author = StripPrefix(e, Author);
+                    Author = MakeRelative(fileName, Author);
                 }
 
                 if (GetLength(Location) > 0)
                 {
-                    Location = StripPrefix(e, Location);
+                    Location = MakeRelative(fileName, Location);
                 }
 
                 if (GetLength(Path) > 0)
                 {
-                    Path = StripPrefix(e, Path);
+                    Path = MakeRelative(fileName, Path);
                 }
 
-                // o picks the format: false writes the built report text, true writes the plain
-                // export bytes.
+                // packed picks the format: false writes the built report text, true writes the
+                // packed export bytes.
                 try
                 {
-                    if (!o)
+                    if (!packed)
                     {
-                        WriteText(BuildReport(false, false), e);
+                        WriteText(BuildReport(false, false), fileName);
                     }
                     else
                     {
                         byte[] data = ExportPlain();
-                        // FileMode.Create overwrites any existing file at e.
-                        FileStream stream = new FileStream(e, FileMode.Create, FileAccess.ReadWrite);
+                        // FileMode.Create overwrites any existing file.
+                        FileStream stream = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite);
                         try
                         {
                             WriteStream(stream, data, 0, data.Length);
