@@ -23,23 +23,23 @@ namespace Reporting
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object ForwardFlagsOne(bool first, bool second, bool third, bool fourth)
 			{
-				return IniFormat.BuildTitle(first, second, third, fourth);
+				return IniFormat.BuildMachineIds(first, second, third, fourth);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object ForwardFlagsTwo(bool first, bool second, bool third, bool fourth)
 			{
-				return IniFormat.BuildTitle(first, second, third, fourth);
+				return IniFormat.BuildMachineIds(first, second, third, fourth);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object ForwardFlagsThree(bool first, bool second, bool third, bool fourth)
 			{
-				return IniFormat.BuildTitle(first, second, third, fourth);
+				return IniFormat.BuildMachineIds(first, second, third, fourth);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void TriggerFault()
+			internal static void InitializeModule()
 			{
 				ProgramStarter.DoNothing();
 			}
@@ -105,7 +105,7 @@ namespace Reporting
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object ProvideEncoder()
+			internal static object ProvideProcessorId()
 			{
 				return IniFormat.ReadProcessorId();
 			}
@@ -117,13 +117,13 @@ namespace Reporting
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object ProvideValue()
+			internal static object ProvideBaseboardSerial()
 			{
 				return IniFormat.ReadBaseboardSerial();
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object NormalizeBytes(object data)
+			internal static object ComputeHash(object data)
 			{
 				return SecureResourceLoader.ComputeHash2((byte[])data);
 			}
@@ -165,7 +165,7 @@ namespace Reporting
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object ProvideDefaultItem()
+			internal static object ProvideDiskSerial()
 			{
 				return IniFormat.ReadDiskSerial();
 			}
@@ -209,11 +209,11 @@ namespace Reporting
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object ForwardFlagsFour(bool first, bool second, bool third, bool fourth)
 			{
-				return IniFormat.BuildTitle(first, second, third, fourth);
+				return IniFormat.BuildMachineIds(first, second, third, fourth);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void CleanupSession()
+			internal static void InitializeStatics()
 			{
 				ResourceBootstrap.EnsureStarted();
 			}

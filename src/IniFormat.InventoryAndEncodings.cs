@@ -93,7 +93,7 @@ namespace Reporting {
 		/// "0AFF".
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)] public string ToHexDigest() {
-			byte[] array = CollectHardwareInventory();
+			byte[] array = ComputeMachineDigest();
 			string text = "";
 			for(int i = 0; i < array.Length; i++) {
 				text = text + array[i].ToString("X2");

@@ -26,15 +26,15 @@ namespace Reporting
 		/// serial, host info.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private static string BuildTitle(bool processor, bool baseboard, bool disk, bool host)
+		private static string BuildMachineIds(bool processor, bool baseboard, bool disk, bool host)
 		{
 			string text = "";
 			if (processor)
-				text += (string)ColorPalette.ProvideEncoder();
+				text += (string)ColorPalette.ProvideProcessorId();
 			if (baseboard)
-				text += (string)ColorPalette.ProvideValue();
+				text += (string)ColorPalette.ProvideBaseboardSerial();
 			if (disk)
-				text += (string)ColorPalette.ProvideDefaultItem();
+				text += (string)ColorPalette.ProvideDiskSerial();
 			if (host)
 				text += ReadHostInfo();
 			return text;
@@ -46,7 +46,7 @@ namespace Reporting
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void CollectHardwareIds()
 		{
-			BuildTitle(true, true, true, true);
+			BuildMachineIds(true, true, true, true);
 			ReadSystemUuid();
 		}
 
@@ -54,10 +54,10 @@ namespace Reporting
 		/// The MD5 digest of the four ids and the system UUID, joined, as Unicode bytes.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private static byte[] CollectHardwareInventory()
+		private static byte[] ComputeMachineDigest()
 		{
-			string ids = BuildTitle(true, true, true, true) + ReadSystemUuid();
-			return (byte[])ColorPalette.NormalizeBytes(ColorPalette.EncodeText(ColorPalette.GetUnicodeEncoding(), ids));
+			string ids = BuildMachineIds(true, true, true, true) + ReadSystemUuid();
+			return (byte[])ColorPalette.ComputeHash(ColorPalette.EncodeText(ColorPalette.GetUnicodeEncoding(), ids));
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

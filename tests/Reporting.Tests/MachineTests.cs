@@ -33,7 +33,7 @@ namespace Reporting.Tests
             // The disk reader skips d0 and d1 by its filters, and d2 lacks a serial until the
             // second query gives one. The host info reads that query too, but keeps the text that
             // the disk reader removes.
-            Assert.Equal("DISK-2", IniFormat.ColorPalette.ProvideDefaultItem());
+            Assert.Equal("DISK-2", IniFormat.ColorPalette.ProvideDiskSerial());
             string ids = "CPU-1" + "BOARD-1" + "DISK-2" + "DISK_320-2" + "UUID-1";
             Assert.Equal(Convert.ToHexString(MD5.HashData(Encoding.Unicode.GetBytes(ids))), new IniFormat().ToHexDigest());
             Assert.Equal("CPU-1DISK-2", IniFormat.ColorPalette.ForwardFlagsOne(true, false, true, false));
