@@ -244,9 +244,9 @@ namespace Reporting
         internal partial class DiskSerialReader
         {
             [DllImport("kernel32.dll")]
-            static extern IntPtr CreateFile(String p__0, UInt32 p__1, Int32 p__2, IntPtr p__3, Int32 p__4, Int32 p__5, IntPtr p__6);
+            static extern IntPtr CreateFile(String lpFileName, UInt32 dwDesiredAccess, Int32 dwShareMode, IntPtr lpSecurityAttributes, Int32 dwCreationDisposition, Int32 dwFlagsAndAttributes, IntPtr hTemplateFile);
             [DllImport("kernel32.dll")]
-            static extern Boolean CloseHandle(IntPtr p__0);
+            static extern Boolean CloseHandle(IntPtr hObject);
             [DllImport("kernel32.dll", SetLastError = true)]
             internal static extern Boolean DeviceIoControl(IntPtr hDevice,
                                                        UInt32 dwIoControlCode, IntPtr lpInBuffer, UInt32 nInBufferSize,
