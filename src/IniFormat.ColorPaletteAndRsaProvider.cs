@@ -251,14 +251,12 @@ namespace Reporting
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			public override void FromXmlString(string xmlString)
 			{
-				StringReader stringReader = new StringReader(xmlString);
-				XmlTextReader reader = new XmlTextReader((TextReader)stringReader);
+				XmlTextReader reader = new XmlTextReader(new StringReader(xmlString));
 				reader.DtdProcessing = DtdProcessing.Prohibit;
 				modulus = exponent = primeP = primeQ = exponentP = exponentQ = coefficient = privateExponent = null;
 				while (true)
 				{
-					XmlNodeType nodeType = reader.MoveToContent();
-					switch (nodeType)
+					switch (reader.MoveToContent())
 					{
 					case XmlNodeType.Element:
 						string name = reader.Name;
@@ -333,9 +331,7 @@ namespace Reporting
 				{
 					throw new ArgumentException(SecureResourceLoader.DecryptText(1980));
 				}
-				value = (LargeNumber)ModularPower(value, exponent, modulus);
-				byte[] result = value.ToByteArray();
-				return PadLeft(result, keyByteSize);
+				return PadLeft(ModularPower(value, exponent, modulus).ToByteArray(), keyByteSize);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -354,9 +350,7 @@ namespace Reporting
 				{
 					throw new ArgumentException(SecureResourceLoader.DecryptText(1980));
 				}
-				value = (LargeNumber)ModularPower(value, privateExponent, modulus);
-				byte[] result = value.ToByteArray();
-				return PadLeft(result, keyByteSize);
+				return PadLeft(ModularPower(value, privateExponent, modulus).ToByteArray(), keyByteSize);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]

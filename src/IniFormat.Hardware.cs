@@ -27,13 +27,13 @@ namespace Reporting
                 // 1; each update lags one step behind the division, so the final one is applied
                 // after the loop.
                 LargeNumber[] coefficients = new LargeNumber[2];
-                coefficients[0] = (LargeNumber)0;
+                coefficients[0] = 0;
                 coefficients[1] = (LargeNumber)ToNumeric(1);
                 // quotients and remainders each keep the previous and current step, shifted down
                 // every pass.
                 LargeNumber[] quotients = new LargeNumber[2];
                 LargeNumber[] remainders = new LargeNumber[2];
-                remainders[0] = (LargeNumber)0;
+                remainders[0] = 0;
                 remainders[1] = (LargeNumber)ToNumeric(0);
 
                 int step = 0;

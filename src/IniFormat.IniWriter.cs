@@ -391,7 +391,7 @@ namespace Reporting
                         this.hashTable[key] = value;
                         // The position comes from IndexOfKey, and the entry is rebuilt with the
                         // same key so the ordered list and the table stay in step.
-                        this.orderedEntries[(int)IndexOfKey(key)] = new DictionaryEntry(key, value);
+                        this.orderedEntries[IndexOfKey(key)] = new DictionaryEntry(key, value);
                         return;
                     }
                     this.Add(key, value);

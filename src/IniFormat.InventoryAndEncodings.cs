@@ -138,8 +138,7 @@ namespace Reporting {
 			MemoryStream memoryStream = new MemoryStream();
 			memoryStream.Write(data, 0, data.Length);
 			memoryStream.Position = 0L;
-			byte[] value = new IniFormat().ComputeDigest(memoryStream, true);
-			return BytesToHex(value);
+			return BytesToHex(new IniFormat().ComputeDigest(memoryStream, true));
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)] public static string EncryptToBase64(string text, byte[] key) {
 			byte[] array = new byte[text.Length];

@@ -73,7 +73,7 @@ namespace Reporting
                 }
                 else
                 {
-                    result = (string)((IniFormat.ConfigEntry)this.entries[key]).GetValue();
+                    result = ((IniFormat.ConfigEntry)this.entries[key]).GetValue();
                 }
                 return result;
             }
@@ -256,7 +256,7 @@ namespace Reporting
 
             public IEnumerator GetEnumerator()
             {
-                return (IEnumerator)this.sections.GetEntryEnumerator();
+                return this.sections.GetEntryEnumerator();
             }
 
             public IInventorySink()

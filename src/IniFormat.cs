@@ -271,8 +271,7 @@ namespace Reporting
 						{
 							try
 							{
-								string current = objMO.Properties[SecureResourceLoader.DecryptText(1308)].Value.ToString();
-								sValue = current;
+								sValue = objMO.Properties[SecureResourceLoader.DecryptText(1308)].Value.ToString();
 								if(sValue.Length != 0)
 									break;
 								sValue = string.Empty;
