@@ -20,7 +20,7 @@ namespace Reporting
                 // the loop.
                 if (modulus.wordCount == 1u)
                 {
-                    return (LargeNumber)ToObject(ConvertToUInt(value, modulus.words[0]));
+                    return (LargeNumber)ToObject(InverseModuloWord(value, modulus.words[0]));
                 }
 
                 // coefficients holds the last two Bezout coefficients for value, seeded as 0 and
@@ -49,13 +49,13 @@ namespace Reporting
                     {
                         // Subtraction is done through the evaluator so the coefficient stays
                         // reduced modulo modulus and never goes negative.
-                        LargeNumber next = (LargeNumber)Apply(evaluator, coefficients[0], coefficients[1] * quotients[0]);
+                        LargeNumber next = (LargeNumber)SubtractModulo(evaluator, coefficients[0], coefficients[1] * quotients[0]);
                         coefficients[0] = coefficients[1];
                         coefficients[1] = next;
                     }
 
-                    // Combine returns the quotient in element 0 and the remainder in element 1.
-                    LargeNumber[] division = (LargeNumber[])Combine(left, right);
+                    // Divide returns the quotient in element 0 and the remainder in element 1.
+                    LargeNumber[] division = (LargeNumber[])Divide(left, right);
                     quotients[0] = quotients[1];
                     quotients[1] = division[0];
                     remainders[0] = remainders[1];
@@ -74,7 +74,7 @@ namespace Reporting
 
                 // Final update with the last stored quotient, since the loop exits before applying
                 // it.
-                return (LargeNumber)Apply(evaluator, coefficients[0], Multiply(coefficients[1], quotients[0]));
+                return (LargeNumber)SubtractModulo(evaluator, coefficients[0], Multiply(coefficients[1], quotients[0]));
             }
 
             internal static void ReleaseValue(object value)
@@ -117,17 +117,17 @@ namespace Reporting
                 return (LargeNumber)value % divisor;
             }
 
-            internal static uint ConvertToUInt(object value, uint modulus)
+            internal static uint InverseModuloWord(object value, uint modulus)
             {
                 return ModularInverse((LargeNumber)value, modulus);
             }
 
-            internal static object Apply(object evaluator, object left, object right)
+            internal static object SubtractModulo(object evaluator, object left, object right)
             {
                 return ((Evaluator)evaluator).Subtract((LargeNumber)left, (LargeNumber)right);
             }
 
-            internal static object Combine(object left, object right)
+            internal static object Divide(object left, object right)
             {
                 return DivideWithRemainder((LargeNumber)left, (LargeNumber)right);
             }

@@ -180,7 +180,7 @@ namespace Reporting {
 			}
 			return result;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)] public static string HexDecode(string text) {
+		[MethodImpl(MethodImplOptions.NoInlining)] public static string CharCodesToBase64(string text) {
 			byte[] array = new byte[text.Length];
 			for(int i = 0; i < text.Length; i++ ) {
 				// Convert.ToByte(char) throws for characters above 255. The result is Base64 of

@@ -24,7 +24,7 @@ namespace Reporting.Tests
             Assert.Equal("0AFF", IniFormat.BytesToHex(new byte[] { 0x0A, 0xFF }));
             byte[] data = Encoding.ASCII.GetBytes("digest me");
             Assert.Equal(Convert.ToHexString(MD5.HashData(data)), IniFormat.DigestToHex(data));
-            Assert.Equal("QUI=", IniFormat.HexDecode("AB"));
+            Assert.Equal("QUI=", IniFormat.CharCodesToBase64("AB"));
         }
 
         [Fact]
