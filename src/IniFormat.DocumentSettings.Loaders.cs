@@ -269,7 +269,7 @@ namespace Reporting {
             }
             [MethodImpl
             (MethodImplOptions.NoInlining)]
-            internal static bool IsEnabled3() {
+            internal static bool IsAlwaysEnabled() {
                 // Always true; callers branching on it always take the enabled path.
                 return true;
             }

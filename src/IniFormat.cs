@@ -161,7 +161,7 @@ namespace Reporting
 			macAddressLoaded = true;
 			try
 			{
-				ArrayList cu=new ArrayList();
+				ArrayList ids=new ArrayList();
 				ManagementObjectSearcher res=new ManagementObjectSearcher(SecureResourceLoader.DecryptText(1192));
 				ManagementObjectCollection devs;
 			
@@ -175,14 +175,14 @@ namespace Reporting
 						continue;
 					if (mngtObj[SecureResourceLoader.DecryptText(1140)].ToString() == SecureResourceLoader.DecryptText(1180))
 						continue;
-					cu.Add(mngtObj[SecureResourceLoader.DecryptText(1254)].ToString());
+					ids.Add(mngtObj[SecureResourceLoader.DecryptText(1254)].ToString());
 				}
 				res=new ManagementObjectSearcher(SecureResourceLoader.DecryptText(1336));
 			
 				devs=res.Get();
 				// As in ReadDiskSerial, the first collected id whose matching entry holds a usable
 				// value wins. An empty or separator-prefixed value skips to the next id.
-				foreach(string chdev in cu)
+				foreach(string chdev in ids)
 				{
 					foreach (ManagementObject mngtObj in devs) 
 					{
