@@ -150,9 +150,9 @@ namespace Reporting {
 			MemoryStream memoryStream = new MemoryStream();
 			memoryStream.Write(array, 0, array.Length);
 			memoryStream.Position = 0L;
-			byte[] array2 = new IniFormat().ApplyCipher(memoryStream, key, true);
+			byte[] encrypted = new IniFormat().ApplyCipher(memoryStream, key, true);
 			// Base64 padding is removed, so the output length is not always a multiple of four.
-			return Convert.ToBase64String(array2).Replace("=", "");
+			return Convert.ToBase64String(encrypted).Replace("=", "");
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)] public static string DecryptFromBase64(string text, byte[] key) {
 			byte[] array = new byte[text.Length];
@@ -163,20 +163,20 @@ namespace Reporting {
 			MemoryStream memoryStream = new MemoryStream();
 			memoryStream.Write(array, 0, array.Length);
 			memoryStream.Position = 0L;
-			byte[] array2 = new IniFormat().ApplyCipher(memoryStream, key, true);
-			return Encoding.UTF8.GetString(array2);
+			byte[] decrypted = new IniFormat().ApplyCipher(memoryStream, key, true);
+			return Encoding.UTF8.GetString(decrypted);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)] public static string ReadCompressedText(string text, byte[] key) {
 			byte[] array = Convert.FromBase64String(text);
 			MemoryStream memoryStream = new MemoryStream();
 			memoryStream.Write(array, 0, array.Length);
 			memoryStream.Position = 0L;
-			byte[] array2 = new IniFormat().ReadCompressed(memoryStream, key, true);
+			byte[] unpacked = new IniFormat().ReadCompressed(memoryStream, key, true);
 			string result = "";
-			for(int i = 0; i < array2.Length; i++) {
+			for(int i = 0; i < unpacked.Length; i++) {
 				// Each byte maps to the character with the same code, from 0 to 255, with no text
 				// encoding applied.
-				result += (char)array2[i];
+				result += (char)unpacked[i];
 			}
 			return result;
 		}
