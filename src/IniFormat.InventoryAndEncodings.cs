@@ -145,7 +145,7 @@ namespace Reporting {
 			for(int i = 0; i < text.Length; i++) {
 				// Convert.ToByte throws an OverflowException for any character above 255, so only
 				// single-byte characters are accepted.
-				array[i] = Convert.ToByte((int)text[i]);
+				array[i] = Convert.ToByte(text[i]);
 			}
 			MemoryStream memoryStream = new MemoryStream();
 			memoryStream.Write(array, 0, array.Length);
